@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Bootstrap : MonoBehaviour
+{
+	
+	void Start ()
+	{
+		App.Initialise ();
+		App.SceneLoaded ();
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GroundRef : MonoBehaviour
+{
+	public Tile.GroundStyle groundStyle;
+}

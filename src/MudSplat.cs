@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class MudSplat : MonoBehaviour
+{
+	public ParticleSystem particles;
+
+	void Update ()
+	{
+		if (particles.isPlaying) {
+			return;
+		}
+		Destroy (gameObject);
+	}
+}

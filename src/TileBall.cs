@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public struct TileBall {
+  public Tile tile;
+  public GameObject ball;
+  public Vector3 velocity;
+}
