@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using com.draritec.lib;
 using com.draritec.lib.components;
-using com.draritec.lib.omf;
 
 public class AimView
 {

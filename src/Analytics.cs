@@ -12,7 +12,7 @@ public static class Analytics
 		UnityAnalytics.StartSDK("YOUR_UNITY_ANALYTICS_APP_ID");
 	}
 	
-	public static void Track(string eventName, Dictionary<string,object> eventData)
+	public static void Track(string eventName, Dictionary<string,object> eventData = null)
 	{
 		if (eventData == null)
 			eventData = new Dictionary<string, object>();

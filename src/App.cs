@@ -8,7 +8,6 @@ using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using Prime31;
 using com.draritec.lib;
-using com.draritec.lib.runtime;
 using com.draritec.lib.components;
 
 public static class App {
@@ -56,7 +55,7 @@ public static class App {
 				Translator.SetAutoReplacement("hole", curHoleNum.ToString());
 				Translator.SetAutoReplacement("holeCount", course.levels.Count.ToString());
 			}
-			int par = _curLevel.GetPersistent<int>("Par", 0);
+			int par = _curLevel.GetPersistent("Par", 0);
 			string parStr = (par > 1) ? par.ToString() : Translator.Str("unset");
 			Translator.SetAutoReplacement("par", parStr);
 		}
@@ -204,9 +203,9 @@ public static class App {
 
 
 		foreach (com.draritec.lib.Level level in Levels.all) {
-			level.SetMeta<bool>("UserGenerated", false);
+			level.SetMeta("UserGenerated", false);
 
-			if (level.GetPersistent<int>("Version", 0) >= Levels.version) continue;
+			if (level.GetPersistent("Version", 0) >= Levels.version) continue;
 
 			try {
 				TextAsset text = Resources.Load("levels/" + level.id) as TextAsset;
@@ -217,8 +216,8 @@ public static class App {
 				JSONClass obj = JSON.Parse(text.text).AsObject;
 				Resources.UnloadAsset(text);
 
-				level.SetPersistent<int>("Par", obj["info"]["par"].AsInt);
-				level.SetPersistent<int>("Version", Levels.version);
+				level.SetPersistent("Par", obj["info"]["par"].AsInt);
+				level.SetPersistent("Version", Levels.version);
 			}
 			catch (Exception e) {
 				DevPanel.Log("Error parsing JSON for level " + level.id + " (" + e.Message + ")");
@@ -245,6 +244,8 @@ public static class App {
 
 		ButtonComponent.DefaultClickHandler = DefaultClickHandler;
 		Events.Listen("events_update", AppOnUpdate);
+		Events.Listen("events_application_pause", OnPause);
+		Events.Listen("events_application_resume", OnResume);
 	}
 
 	private static void AppOnUpdate() {

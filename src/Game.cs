@@ -123,7 +123,7 @@ public class Game
         inst = this;
 
         // Default to playing original levels if nothing was selected
-        if (App.gameMode == App.GameMode.NoSelection)
+        if (App.gameMode == App.GameMode.Unknown)
             App.gameMode = App.GameMode.PlayingOriginal;
 
         // Find scene objects

@@ -98,7 +98,7 @@ public class LevelEdit
 
     foreach (Tile.Style style in Enum.GetValues (typeof (Tile.Style)))
     {
-      if (style == Tile.Style.Empty) continue;
+      if (style == Tile.Style.Unknown) continue;
       
       if (style == Tile.Style.Tee) continue;
 
@@ -486,7 +486,7 @@ public class LevelEdit
   {
     foreach (Tile.Style style in Enum.GetValues (typeof (Tile.Style)))
     {
-      if (style == Tile.Style.Empty) continue;
+      if (style == Tile.Style.Unknown) continue;
       
       if (style == Tile.Style.Tee) continue;
 

@@ -386,7 +386,7 @@ public class LevelEditor {
 		int buttonIndex = int.Parse(foundButtonRect.name.Substring(4));
 		Tile.Style tileStyle = inventory.slotContents[buttonIndex];
 		
-		if (tileStyle == Tile.Style.Empty) return;
+		if (tileStyle == Tile.Style.Unknown) return;
 		
 		// Position
 		

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using com.draritec.lib;
-using com.draritec.lib.omf;
 using com.draritec.lib.components;
 
 public class UserLevelSelect
@@ -223,7 +222,7 @@ public class UserLevelSelect
         levelPanel.FindChild("Stars/Star1/Off").SetActive(App.curLevel.stars < 1);
         levelPanel.FindChild("Stars/Star2/Off").SetActive(App.curLevel.stars < 2);
         levelPanel.FindChild("Stars/Star3/Off").SetActive(App.curLevel.stars < 3);
-        var isLegal = App.curLevel.GetPersistent<bool>("IsLegal", true);
+        var isLegal = App.curLevel.GetPersistent("IsLegal", true);
         levelPanel.FindChild("Legal").SetActive(isLegal);
         levelPanel.FindChild("Illegal").SetActive(!isLegal);
 

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Player
+{
+	const float frame = 1f / 60f;
+	Dictionary<string, string> screen = new Dictionary<string, string>();
+	
+	public Player(string dataPath)
+	{
+		Engine.Reset(dataPath);
+		Engine.sceneSetup = SetupScene;
+		Application.LoadLevel("Title");
+		Engine.Run(1f);
+	}
+
+	static void SetupScene(string scene)
+	{
+		var scripts = new List<Type> { typeof(Materials), typeof(Curves), typeof(Meshes), typeof(Bootstrap) };
+		if (scene == "Reload") scripts.Add(typeof(Reload));
+		Engine.CreateSceneObject("Scene", scripts.ToArray());
+	}
+
+	public static readonly string help = string.Join("\n",
+		"help                      this list",
+		"wait [seconds]            let time pass (default 1)",
+		"click NAME|PATH           press a button by name, or by path such as MainCanvas/BtnPlay",
+		"tap X Y                   touch the screen at pixel X,Y and let go",
+		"drag X1 Y1 X2 Y2 [sec]    touch at X1,Y1, move to X2,Y2, let go",
+		"aim DX DY [sec]           press on the ball's aim point and drag by DX,DY pixels, let go",
+		"key KEY [shift]           press a key (Escape, Delete, C, LeftArrow...), with shift held if asked",
+		"type NAME TEXT            type TEXT into an input field and end the edit",
+		"slide NAME VALUE          move a slider",
+		"hit NAME                  the ball collides with a named object",
+		"enter NAME                the ball enters a named trigger",
+		"rest [goal|floor]         the ball comes to rest where it is, in the goal, or on the floor",
+		"animevent NAME EVENT      an animation event on a named object",
+		"pause | resume            the app is suspended or comes back",
+		"defocus                   the app loses focus",
+		"show                      the active objects under the canvas, with their texts",
+		"quit                      end");
+
+	public string Do(string line)
+	{
+		string[] a = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (a.Length == 0 || a[0].StartsWith("#")) return "";
+		switch (a[0].ToLowerInvariant()) {
+			case "help": return help;
+			case "wait": Engine.Run(a.Length > 1 ? F(a[1]) : 1f); break;
+			case "click": Click(Find(a[1])); break;
+			case "tap": Drag(new Vector3(F(a[1]), F(a[2]), 0), new Vector3(F(a[1]), F(a[2]), 0), 0.05f); break;
+			case "drag": Drag(new Vector3(F(a[1]), F(a[2]), 0), new Vector3(F(a[3]), F(a[4]), 0), a.Length > 5 ? F(a[5]) : 0.5f); break;
+			case "aim": {
+				Vector3 from = Game.inst.aimView.aimBlock.transform.position;
+				Drag(from, from + new Vector3(F(a[1]), F(a[2]), 0), a.Length > 3 ? F(a[3]) : 0.6f);
+				break;
+			}
+			case "key": Key(a[1], a.Length > 2 && a[2] == "shift"); break;
+			case "type": {
+				InputField field = Find(a[1]).GetComponent<InputField>();
+				field.text = string.Join(" ", a.Skip(2));
+				field.onEndEdit.Invoke(field.text);
+				Engine.Run(0.5f);
+				break;
+			}
+			case "slide": Find(a[1]).GetComponent<Slider>().value = F(a[2]); Engine.Run(0.5f); break;
+			case "hit": Engine.Collide(Ball(), Find(a[1]), "Enter"); Engine.Run(0.1f); break;
+			case "enter": Engine.Trigger(Ball(), Find(a[1]), "Enter"); Engine.Run(0.1f); break;
+			case "rest": Rest(a.Length > 1 ? a[1] : ""); break;
+			case "animevent": Find(a[1]).SendMessage(a[2], SendMessageOptions.DontRequireReceiver); Engine.Run(0.5f); break;
+			case "pause": Engine.Pause(true); Engine.Run(0.5f); break;
+			case "resume": Engine.Pause(false); Engine.Run(0.5f); break;
+			case "defocus": Engine.Focus(false); Engine.Run(0.1f); Engine.Focus(true); break;
+			case "show": return Show(true);
+			default: return "unknown command: " + a[0] + " (try help)";
+		}
+		return Show(false);
+	}
+
+	static float F(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+
+	public static GameObject Find(string name)
+	{
+		string[] parts = name.Split(new[] { '/' }, 2);
+		GameObject found = Engine.Objects().Where(o => o.name == parts[0]).OrderByDescending(o => o.activeInHierarchy).FirstOrDefault();
+		if (found == null) return GameObject.Find(parts.Length > 1 ? name : "MainCanvas/" + name);
+		return parts.Length > 1 ? found.transform.Find(parts[1]).gameObject : found;
+	}
+
+	static GameObject Ball()
+	{
+		return Game.inst.ball;
+	}
+
+	void Click(GameObject go)
+	{
+		Button button = go.GetComponent<Button>();
+		Engine.Frame();
+		button.onClick.Invoke();
+		Engine.Run(0.5f);
+	}
+
+	void Drag(Vector3 from, Vector3 to, float seconds)
+	{
+		Engine.SetMouse(from, true);
+		Engine.Frame();
+		int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / frame));
+		for (int i = 1; i <= frames; i++) {
+			Engine.SetMouse(Vector3.Lerp(from, to, (float)i / frames), true);
+			Engine.Frame();
+		}
+		Engine.SetMouse(to, false);
+		Engine.Run(0.5f);
+	}
+
+	void Key(string name, bool shift)
+	{
+		KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+		if (shift) Engine.SetKey(KeyCode.LeftShift, true);
+		Engine.SetKey(key, true);
+		Engine.Frame();
+		Engine.SetKey(key, false);
+		if (shift) Engine.SetKey(KeyCode.LeftShift, false);
+		Engine.Run(0.5f);
+	}
+
+	void Rest(string where)
+	{
+		GameObject ball = Ball();
+		if (where == "goal") {
+			GameObject goal = Game.inst.layout.goals[0].clip;
+			Engine.Trigger(ball, goal.GetComponent<Goal>().goalSensor, "Enter");
+		}
+		int layer = where == "floor" ? Layers.floorLayer : Layers.groundLayer;
+		Engine.Collide(ball, Engine.Objects().First(o => o.layer == layer && o.activeInHierarchy), "Enter");
+		ball.GetComponent<Rigidbody>().velocity = Vector3.zero;
+		Engine.Run(2f);
+	}
+
+	public string Show(bool all)
+	{
+		var now = new Dictionary<string, string>();
+		foreach (GameObject go in Engine.Objects()) {
+			if (!go.activeInHierarchy || !Path(go).Contains("Canvas")) continue;
+			Text[] text = go.GetComponents<Text>();
+			now[Path(go)] = text.Length > 0 ? text[0].text : null;
+		}
+		var lines = new List<string>();
+		foreach (var kv in now.OrderBy(kv => kv.Key, StringComparer.Ordinal)) {
+			string was;
+			bool seen = screen.TryGetValue(kv.Key, out was);
+			if (all || !seen || was != kv.Value) lines.Add((all ? "  " : "+ ") + kv.Key + (kv.Value != null ? " \"" + kv.Value + "\"" : ""));
+		}
+		if (!all) lines.AddRange(screen.Keys.Where(k => !now.ContainsKey(k)).OrderBy(k => k, StringComparer.Ordinal).Select(k => "- " + k));
+		screen = now;
+		return string.Join("\n", lines);
+	}
+
+	static string Path(GameObject go)
+	{
+		return go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;
+	}
+}

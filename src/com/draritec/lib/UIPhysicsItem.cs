@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace com.draritec.lib {
+
+	public class UIPhysicsItem {
+		public GameObject uiItem;
+		public GameObject physicsItem;
+	}
+
+}

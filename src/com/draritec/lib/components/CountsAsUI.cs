@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace com.draritec.lib.components {
+
+	public class CountsAsUI : MonoBehaviour {
+		public bool activated = false;
+	}
+
+}
