@@ -38,7 +38,7 @@ public class Player
 		"hit NAME                  the ball collides with a named object",
 		"enter NAME                the ball enters a named trigger",
 		"rest [goal|floor]         the ball comes to rest where it is, in the goal, or on the floor",
-		"animevent NAME EVENT      an animation event on a named object",
+		"animevent NAME FUNC [ARG] an animation event: calls FUNC(ARG) on a named object (AnimationHelper: SendEvent TYPE)",
 		"pause | resume            the app is suspended or comes back",
 		"defocus                   the app loses focus",
 		"show                      the active objects under the canvas, with their texts",
@@ -71,7 +71,7 @@ public class Player
 			case "hit": Engine.Collide(Ball(), Find(a[1]), "Enter"); Engine.Run(0.1f); break;
 			case "enter": Engine.Trigger(Ball(), Find(a[1]), "Enter"); Engine.Run(0.1f); break;
 			case "rest": Rest(a.Length > 1 ? a[1] : ""); break;
-			case "animevent": Find(a[1]).SendMessage(a[2], SendMessageOptions.DontRequireReceiver); Engine.Run(0.5f); break;
+			case "animevent": Find(a[1]).SendMessage(a[2], a.Length > 3 ? a[3] : null, SendMessageOptions.DontRequireReceiver); Engine.Run(0.5f); break;
 			case "pause": Engine.Pause(true); Engine.Run(0.5f); break;
 			case "resume": Engine.Pause(false); Engine.Run(0.5f); break;
 			case "defocus": Engine.Focus(false); Engine.Run(0.1f); Engine.Focus(true); break;
@@ -90,7 +90,7 @@ public class Player
 	{
 		string[] parts = name.Split(new[] { '/' }, 2);
 		GameObject found = Engine.Objects().Where(o => o.name == parts[0]).OrderByDescending(o => o.activeInHierarchy).FirstOrDefault();
-		if (found == null) return GameObject.Find(parts.Length > 1 ? name : "MainCanvas/" + name);
+		if (found == null) return GameObject.Find("MainCanvas/" + name);
 		return parts.Length > 1 ? found.transform.Find(parts[1]).gameObject : found;
 	}
 
