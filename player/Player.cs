@@ -41,6 +41,7 @@ public class Player
 		"animevent NAME FUNC [ARG] an animation event: calls FUNC(ARG) on a named object (AnimationHelper: SendEvent TYPE)",
 		"pause | resume            the app is suspended or comes back",
 		"defocus                   the app loses focus",
+		"devpanel god|unlock       the dev panel's god mode or unlock-all control",
 		"show                      the active objects under the canvas, with their texts",
 		"quit                      end");
 
@@ -75,6 +76,7 @@ public class Player
 			case "pause": Engine.Pause(true); Engine.Run(0.5f); break;
 			case "resume": Engine.Pause(false); Engine.Run(0.5f); break;
 			case "defocus": Engine.Focus(false); Engine.Run(0.1f); Engine.Focus(true); break;
+			case "devpanel": if (a[1] == "god") com.draritec.lib.DevPanel.GodMode(); else com.draritec.lib.DevPanel.UnlockAll(); Engine.Run(0.5f); break;
 			case "show": return Show(true);
 			default: return "unknown command: " + a[0] + " (try help)";
 		}
