@@ -33,6 +33,7 @@ namespace UnityEngine {
 
 		public void Play() {
 			if (clip == null) return;
+			if (Engine.heard != null) Engine.heard(clip.name);
 			if (playing && !paused) time = 0f;
 			playing = true;
 			paused = false;

@@ -9,6 +9,8 @@ namespace UnityEngine {
 	public static class Engine {
 
 		public static Action<string> sceneSetup;
+		public static Action physics;
+		public static Action<string> heard;
 		public static Vector3 acceleration;
 		public static readonly List<Exception> errors = new List<Exception>();
 
@@ -62,6 +64,7 @@ namespace UnityEngine {
 			inFrame = true;
 			Starts();
 			All("FixedUpdate", null);
+			if (physics != null) physics();
 			Starts();
 			All("Update", null);
 			All("LateUpdate", null);
@@ -159,9 +162,17 @@ namespace UnityEngine {
 			if (g.recipe != null) {
 				foreach (string line in g.recipe) {
 					string s = line.Trim();
-					Type type = s.Length == 0 || s.StartsWith("layer ") ? null : TypeNamed(s);
+					string[] w = s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					int slash = w.Length > 0 ? w[0].LastIndexOf('/') : -1;
+					Type type = s.Length == 0 || s.StartsWith("layer ") ? null : TypeNamed(w[0].Substring(slash + 1));
 					if (s.StartsWith("layer ")) n.layer = LayerMask.NameToLayer(s.Substring(6).Trim());
-					else if (type != null) n.AddComponent(type);
+					else if (type != null) {
+						Component c = (slash < 0 ? n : n.transform.Find(w[0].Substring(0, slash)).go).AddComponent(type);
+						for (int i = 1; i + 1 < w.Length; i += 2) {
+							float[] v = w[i + 1].Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+							type.GetField(w[i]).SetValue(c, new Vector3(v[0], v[1], v[2]));
+						}
+					}
 					else if (s.Length > 0) Debug.LogError("Prefab " + g.name + ": no component type " + s);
 				}
 				return n;

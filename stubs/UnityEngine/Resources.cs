@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Resources and TextAsset: files in Resources/ beside the assemblies; a prefab is a plain-text list of its layer and components.
+// Stand-in for UnityEngine's Resources and TextAsset: files in Resources/ beside the assemblies; a prefab is a plain-text list of its layer and components (a component line may set Vector3 fields: BoxCollider size 1,0.25,1, or put it on a child: anim/AnimationHelper).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -107,12 +107,12 @@ namespace com.draritec.lib {
 
 		void FixedUpdate() { Events.Send("events_fixed_update"); }
 
-		void Update() {
-			Events.Send("events_update");
+		void Update() { Events.Send("events_update"); }
+
+		void LateUpdate() {
+			Events.Send("events_late_update");
 			if (Input.GetKeyDown(KeyCode.Escape)) Events.Send("events_ui_back");
 		}
-
-		void LateUpdate() { Events.Send("events_late_update"); }
 
 		void OnLevelWasLoaded(int level) { Events.SceneChanged(); }
 
