@@ -162,14 +162,22 @@ public class Player
 	void Rest(string where)
 	{
 		GameObject ball = Ball();
-		foreach (Collision c in ball.GetComponent<com.draritec.lib.components.TrackCollisions>().collisions.ToArray())
-			Engine.Collide(ball, c.gameObject, "Exit");
+		Settle(ball, where == "floor" ? Layers.floorLayer : Layers.groundLayer);
 		GameObject goal = Game.inst.layout.goals[0].clip;
 		Touch(goal.GetComponent<Goal>().goalSensor, where == "goal" ? "Enter" : "Exit");
-		int layer = where == "floor" ? Layers.floorLayer : Layers.groundLayer;
-		Engine.Collide(ball, Engine.Objects().First(o => o.layer == layer && o.activeInHierarchy), "Enter");
-		ball.GetComponent<Rigidbody>().velocity = Vector3.zero;
+		foreach (GameObject b in Engine.Objects().Where(o => o.name == "Multiball" && o.activeInHierarchy).Concat(new[] { ball })) {
+			if (b != ball) Settle(b, Layers.groundLayer);
+			b.GetComponent<Rigidbody>().velocity = Vector3.zero;
+		}
 		Engine.Run(2f);
+		if (where == "floor") Settle(ball, Layers.groundLayer);
+	}
+
+	static void Settle(GameObject ball, int layer)
+	{
+		foreach (Collision c in ball.GetComponent<com.draritec.lib.components.TrackCollisions>().collisions.ToArray())
+			Engine.Collide(ball, c.gameObject, "Exit");
+		Engine.Collide(ball, Engine.Objects().First(o => o.layer == layer && o.activeInHierarchy), "Enter");
 	}
 
 	void Touch(GameObject trigger, string phase)
@@ -197,7 +205,10 @@ public class Player
 			BallHandler[] ball = go.GetComponents<BallHandler>();
 			if (ball.Length > 0) {
 				Vector3 p = go.transform.position, v = go.GetComponent<Rigidbody>().velocity;
-				now[string.Format(CultureInfo.InvariantCulture, "{0} ({1}) at {2:0.##},{3:0.##},{4:0.##} moving {5:0.##},{6:0.##},{7:0.##}", Path(go), ball[0].style, p.x, p.y, p.z, v.x, v.y, v.z)] = null;
+				string key = string.Format(CultureInfo.InvariantCulture, "{0} ({1}) at {2:0.##},{3:0.##},{4:0.##} moving {5:0.##},{6:0.##},{7:0.##}", Path(go), ball[0].style, p.x, p.y, p.z, v.x, v.y, v.z);
+				string first = key;
+				for (int n = 2; now.ContainsKey(key); n++) key = first + " #" + n;
+				now[key] = null;
 			}
 			if (!Path(go).Contains("Canvas")) continue;
 			Text[] text = go.GetComponents<Text>();

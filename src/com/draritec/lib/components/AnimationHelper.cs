@@ -12,8 +12,9 @@ namespace com.draritec.lib.components {
 		bool paused = false;
 		bool removed = false;
 
-		void Awake() {
-			helpers.Add(this);
+		void OnEnable() {
+			removed = false;
+			if (!helpers.Contains(this)) helpers.Add(this);
 		}
 
 		void OnDestroy() {
