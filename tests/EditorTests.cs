@@ -2,12 +2,12 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Run;
 
 public class EditorTests
 {
 	// Screen points: slots at their RectTransforms (y 65), the bin at 1210,650; cells by the main camera's projection
 	// (game: (1,0) 640,368, (2,0) 640,437, (3,0) 640,490; creator: view centre (2,0) 640,360, (2,1) 530,360).
-	static readonly string[] firstHole = { "click BtnPlay", "click BaaginnersBasics/Unlocked/BtnPlayCourse", "click TutorialStart/Unlocked/BtnPlay" };
 	static readonly string[] newLevel = { "devpanel unlock", "click BtnCreator", "click BtnNewLevel", "type PopupRenameLevel/NameBox/Name My Hole", "click BtnRenameOK", "wait 1" };
 
 	// The output of each command in turn: [0] is the start, [n] the nth command's.

@@ -3,26 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Run;
 
 public class MenuTests
 {
-	static readonly string[] firstHole = { "click BtnPlay", "click BaaginnersBasics/Unlocked/BtnPlayCourse", "click TutorialStart/Unlocked/BtnPlay" };
 	static readonly string[] win = { "click BtnPlay", "aim -150 -150", "rest goal" };
-
-	static string[] Cmds(params object[] parts)
-	{
-		return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
-	}
 
 	static string[] Holes(int count)
 	{
 		return Enumerable.Repeat(Cmds(win, "click BtnNextLevel"), count).SelectMany(h => h).ToArray();
-	}
-
-	// The output that the nth command line equal to cmd printed.
-	static string Step(string output, string cmd, int nth = 0)
-	{
-		return output.Split("\n> ").Where(s => s.Split('\n')[0] == cmd).ElementAt(nth) + "\n";
 	}
 
 	static int Count(string output, string text)

@@ -3,22 +3,10 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Run;
 
 public class PlayTests
 {
-	static readonly string[] firstHole = { "click BtnPlay", "click BaaginnersBasics/Unlocked/BtnPlayCourse", "click TutorialStart/Unlocked/BtnPlay" };
-
-	static string[] Cmds(params object[] parts)
-	{
-		return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
-	}
-
-	// The output that the nth command line equal to cmd printed.
-	static string Step(string output, string cmd, int nth = 0)
-	{
-		return output.Split("\n> ").Where(s => s.Split('\n')[0] == cmd).ElementAt(nth) + "\n";
-	}
-
 	// In god mode the tray holds every style: choose one for the first slot, drag it onto the first hole's row at x 1, 2 or 3.
 	static string[] Place(string style, int x)
 	{

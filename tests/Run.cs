@@ -1,12 +1,26 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public static class Run
 {
+	public static readonly string[] firstHole = { "click BtnPlay", "click BaaginnersBasics/Unlocked/BtnPlayCourse", "click TutorialStart/Unlocked/BtnPlay" };
+
+	public static string[] Cmds(params object[] parts)
+	{
+		return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
+	}
+
+	// The output that the nth command line equal to cmd printed.
+	public static string Step(string output, string cmd, int nth = 0)
+	{
+		return output.Split("\n> ").Where(s => s.Split('\n')[0] == cmd).ElementAt(nth) + "\n";
+	}
+
 	public static string NewData()
 	{
 		string data = Path.Combine(Path.GetTempPath(), "puzzleputt-test-" + Guid.NewGuid().ToString("N"));
