@@ -39,14 +39,17 @@ public class Player
 		}
 		if (scene == "Game") {
 			GameObject.Find("MainCanvas/EditMode/BtnWipe").transform.position = new Vector3(1210, 650, 0);
-			GameObject.Find("MainCanvas/PopupTestComplete").SetActive(false);
 		}
+		string[] popups = scene == "Game" ? new[] { "PopupTestComplete", "PopupConfirm", "PopupHelp" }
+			: scene == "LevelEdit" ? new[] { "PopupProblem", "PopupEditSettings", "PopupRenameLevel", "PopupEditBlocks", "PopupHelp" }
+			: scene == "UserLevelSelect" ? new[] { "PopupRenameLevel", "PopupEditLevel" } : new string[0];
+		foreach (string popup in popups) GameObject.Find("MainCanvas/" + popup).SetActive(false);
 	}
 
 	public static readonly string help = string.Join("\n",
 		"help                      this list",
 		"wait [seconds]            let time pass (default 1)",
-		"click NAME|PATH [shift]   press a button by name, or by path such as MainCanvas/BtnPlay",
+		"click NAME|PATH [shift]   press a shown button by name, or by path such as MainCanvas/BtnPlay",
 		"tap X Y                   touch the screen at pixel X,Y and let go",
 		"drag X1 Y1 X2 Y2 [sec]    touch at X1,Y1, move to X2,Y2, let go",
 		"aim DX DY [sec]           press on the ball's aim point, drag by DX,DY pixels (shows the screen then), let go",
@@ -71,7 +74,12 @@ public class Player
 		switch (a[0].ToLowerInvariant()) {
 			case "help": return help;
 			case "wait": Engine.Run(a.Length > 1 ? F(a[1]) : 1f); break;
-			case "click": Click(Find(a[1]), a.Length > 2 && a[2] == "shift"); break;
+			case "click": {
+				GameObject go = Find(a[1]);
+				if (!go.activeInHierarchy) return a[1] + " is not shown";
+				Click(go, a.Length > 2 && a[2] == "shift");
+				break;
+			}
 			case "tap": Drag(new Vector3(F(a[1]), F(a[2]), 0), new Vector3(F(a[1]), F(a[2]), 0), 0.05f); break;
 			case "drag": Drag(new Vector3(F(a[1]), F(a[2]), 0), new Vector3(F(a[3]), F(a[4]), 0), a.Length > 5 ? F(a[5]) : 0.5f); break;
 			case "aim": {

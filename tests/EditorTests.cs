@@ -43,11 +43,12 @@ public class EditorTests
 		Shows(s[14], "- Level/Blocks/Curve at 1,0,1 facing 0", "+ MainCanvas/PlayMode");
 		Shows(s[17], "- Level/Blocks/Block at 2,0.25,0 facing 0", "- Level/Blocks/Block at 3,0.25,0 facing 0", "+ " + string.Format(count, 0, 3));
 
-		s = Steps(Run.Player(new[] { "devpanel god" }.Concat(firstHole).Concat(new[] { "click BtnSlot1", "click BtnPig", "drag 575 65 640 437" }).ToArray()));
+		s = Steps(Run.Player(new[] { "devpanel god" }.Concat(firstHole).Concat(new[] { "click BtnSlot1", "click BtnBlock", "drag 575 65 640 437" }).ToArray()));
 		Shows(s[4], "+ MainCanvas/LevelEditor/Inventory/Panel/Slots4/Slot3/BtnSlot3/Plus");
-		Shows(s[5], "+ MainCanvas/LevelEditor/Inventory/Tray/Contents/BtnPig");
+		Shows(s[5], "+ MainCanvas/LevelEditor/Inventory/Tray/Contents/BtnBlock");
 		Shows(s[6], "- MainCanvas/LevelEditor/Inventory/Panel/Slots4/Slot1/BtnSlot1/Plus");
-		Shows(s[7], "+ Level/Blocks/Pig at 2,0.25,0 facing 0");
+		Assert.DoesNotContain("Level/Blocks", s[6]);
+		Shows(s[7], "+ Level/Blocks/Block at 2,0.25,0 facing 0");
 
 		s = Steps(Run.Player(newLevel.Concat(new[] { "drag 640 480 640 65", "key Escape", "click BtnStartPlay", "click BtnPlay" }).ToArray()));
 		Shows(s[7], "- Level/Blocks/Goal at 4,0.25,0 facing 90");
@@ -60,9 +61,9 @@ public class EditorTests
 	{
 		string data = Run.NewData();
 		string output = Run.PlayerIn(data, newLevel.Concat(new[] {
-			"click BtnBlock", "drag 640 378 530 360", "tap 530 358", "key Delete", "drag 640 168 640 65", "click BtnTest", "click BtnProblemClose",
-			"click BtnTee", "key C", "key RightArrow", "click BtnSettings", "click BtnRename", "type PopupRenameLevel/NameBox/Name Renamed Hole", "click BtnRenameOK",
-			"click BtnRamp", "click BtnBlock", "click BtnTest", "click BtnDeleteIllegalBlocks",
+			"click LevelEditor/BtnBlock", "drag 640 378 530 360", "tap 530 358", "key Delete", "drag 640 168 640 65", "click BtnTest", "click BtnProblemClose",
+			"click LevelEditor/BtnTee", "key C", "key RightArrow", "click BtnSettings", "click BtnRename", "type PopupRenameLevel/NameBox/Name Renamed Hole", "click BtnRenameOK",
+			"click LevelEditor/BtnRamp", "click LevelEditor/BtnBlock", "click BtnTest", "click BtnDeleteIllegalBlocks",
 			"click BtnSetTiles", "click BtnRemoveBlock", "click BtnRemoveBlock", "click BtnRemoveBlock", "click BtnRemoveRamp", "click BtnRemoveCurve", "click BtnEditBlocksDone",
 			"click BtnTest", "click BtnSetBlocks", "click BtnAddBlock", "click BtnRemoveBlock", "click BtnEditBlocksDone", "click BtnTest", "click BtnProblemContinue",
 			"click BtnPlay", "aim -150 -150", "rest goal", "slide PopupTestComplete/SetParSlider/Slider 5", "click BtnDone" }).ToArray());

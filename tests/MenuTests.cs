@@ -152,12 +152,12 @@ public class MenuTests
 	[Fact]
 	public void DevPanelGodModeIgnoresLimitsAndUnlockAllOpensCourses()
 	{
-		string output = Run.Player("devpanel god", "devpanel unlock", "click BtnPlay", "click TheLastStraw/Unlocked/BtnPlayCourse", "click MoleMaze/Unlocked/BtnPlay",
+		string output = Run.Player("devpanel god", "devpanel unlock", "click BtnPlay", "click BaaginnersBasics/Unlocked/BtnPlayCourse", "click TutorialStart/Unlocked/BtnPlay",
 			"click BtnSlot0", "key Escape");
 		Assert.Contains("Everyplay whitelist ignored", output);
 		Assert.Contains("God mode activated: Tile limits ignored", output);
 		Assert.Equal(8, Count(Step(output, "click BtnPlay"), "/Unlocked\n"));
-		string game = Step(output, "click MoleMaze/Unlocked/BtnPlay");
+		string game = Step(output, "click TutorialStart/Unlocked/BtnPlay");
 		Assert.Contains("BtnSlot0/Plus", game);
 		Assert.DoesNotContain("Amount", game);
 		Assert.Contains("Tray/Contents/BtnPig", Step(output, "click BtnSlot0"));

@@ -67,6 +67,7 @@ namespace com.draritec.lib {
 				foreach (Registration registration in registrations) {
 					if (registration.view == t.gameObject) found.Add(registration);
 				}
+				if (found.Count > 0) break;
 			}
 			return found;
 		}
