@@ -63,6 +63,7 @@ public class LibraryTests : IDisposable
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port, failed = 0, got = -1, fromFile = 0;
 		probe.Stop();
 		string body = "{\"v\":1}";
+		var methods = new List<string>();
 		var server = new HttpListener();
 		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		server.Start();
@@ -70,6 +71,7 @@ public class LibraryTests : IDisposable
 			while (server.IsListening) {
 				try {
 					var c = server.GetContext();
+					methods.Add(c.Request.HttpMethod);
 					byte[] bytes = Encoding.UTF8.GetBytes(body ?? "down");
 					c.Response.StatusCode = body == null ? 500 : 200;
 					c.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -112,6 +114,13 @@ public class LibraryTests : IDisposable
 			u.CheckNow();
 			Engine.Run(1.2f);
 			Assert.Equal(0, got);
+			// A repeat check due while the last result waits to be processed keeps its post data and runs clean.
+			var post = new Updater("h4post", "http://127.0.0.1:" + port + "/data.json", "{}", null, null, true, Encoding.UTF8.GetBytes("q=1"));
+			post.CheckRepeatedly(1 / 60f);
+			Engine.Run(1.2f);
+			post.CheckRepeatedly(0);
+			Assert.Equal(new[] { "POST", "POST" }, methods.Skip(methods.Count - 2));
+			Assert.Empty(Engine.errors);
 			string file = Path.Combine(Fresh(), "data.json");
 			File.WriteAllText(file, "{\"v\":3}");
 			new Updater("h4file", new Uri(file).AbsoluteUri, "{\"v\":0}", d => fromFile = d["v"].AsInt);

@@ -231,6 +231,11 @@ public class RuleTests
 			Assert.True(again[0].completed);
 			Assert.Equal(2, again[0].stars);
 
+			l[4].unlockAhead = 0;
+			l[4].completed = true;
+			Levels.SaveToPlayerPrefs();
+			Assert.True(l[5].locked);
+
 			l[3].completed = true;
 			Levels.SaveToPlayerPrefs();
 			Assert.All(l, x => Assert.False(x.locked));

@@ -121,6 +121,8 @@ namespace UnityEngine {
 			}
 			isDone = true;
 		}
+
+		public void Dispose() {}
 	}
 
 }

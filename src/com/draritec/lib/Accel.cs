@@ -116,6 +116,7 @@ namespace com.draritec.lib
       for (var i = peaks.Count - 1; i >= 0; i--)
       {
         if (peaks[i] > maxTime) peakCount++;
+        else peaks.RemoveAt(i);
       }
 
       shakeSpeed = (float) peakCount / speedAverageTime; //peaks per second over the last 0.6 secs

@@ -39,7 +39,7 @@ namespace com.draritec.lib
             this.dirty = true;
 
             // Also unlock the next level if it exists.
-            if(!isFinalLevel)
+            if(!isFinalLevel && this.unlockAhead != 0)
                 this.next.locked = false;
 
         } }

@@ -91,7 +91,7 @@ namespace com.draritec.lib {
 				actualPool.Add(item);
 			}
 			item = actualPool[free];
-			item.transform.SetParent(holder.transform);
+			item.transform.SetParent(holder.transform,false);
 			if (!item.activeSelf) item.SetActive(true);
 			firstFree[prefab] = free + 1;
 

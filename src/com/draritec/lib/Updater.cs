@@ -42,6 +42,7 @@ namespace com.draritec.lib {
 			this.updateURL = updateURL;
 			this.addCacheBuster = addCacheBuster;
 			this.silent = silent;
+			this.postData = postData;
 			safeJSON = defaultJSON;
 			this.testNoLiveUpdate = testNoLiveUpdate;
 			
@@ -128,6 +129,8 @@ namespace com.draritec.lib {
 				PlayerPrefs.SetString("UpdaterJSON_"+id, request.text);
 				PlayerPrefs.Save();
 			}
+			request.Dispose();
+			request = null;
 			
 			Delays.Invoke(ProcessJSON, 1, false, false, true);
 		}
@@ -141,7 +144,6 @@ namespace com.draritec.lib {
 			}
 			
 			isReady = true;
-			request = null;
 			
 			if (OnDataParsed != null) OnDataParsed(data);
 		}
