@@ -56,7 +56,7 @@ public static class App {
 				Translator.SetAutoReplacement("holeCount", course.levels.Count.ToString());
 			}
 			int par = _curLevel.GetPersistent("Par", 0);
-			string parStr = (par > 1) ? par.ToString() : Translator.Str("unset");
+			string parStr = (par > 0) ? par.ToString() : Translator.Str("unset");
 			Translator.SetAutoReplacement("par", parStr);
 		}
 	}

@@ -215,7 +215,7 @@ public class BallHandler : MonoBehaviour
 		body.isKinematic = true;
 	}
 
-	static bool fallSoundPlaying = false;
+	bool fallSoundPlaying = false;
 
 	public void SetPlaying (bool playing)
 	{
@@ -307,9 +307,9 @@ public class BallHandler : MonoBehaviour
 	public void Unpause ()
 	{
 		paused = false;
+		body.isKinematic = stopped;
 		body.velocity = pauseVelocity;
 		body.angularVelocity = pauseAngularVelocity;
-		body.isKinematic = false;
 	}
 
 	public void Destroy ()

@@ -103,7 +103,10 @@ public class CollisionMesh {
 	}
 
 	public void Clear() {
-		foreach (var ground in grounds) GameObject.Destroy(ground);
+		foreach (var ground in grounds) {
+			Object.Destroy(ground.GetComponent<MeshFilter>().sharedMesh);
+			GameObject.Destroy(ground);
+		}
 		grounds.Clear();
 	}
 

@@ -46,15 +46,14 @@ public class Course {
 		
 		//Calculate number of those stars
 		//By default, one star for beating the course
-		if (isCompleted)
-			stars = 1;
+		stars = isCompleted ? 1 : 0;
 
 		//Two stars if 1.5x number of levels
-		if (totalStars >= Mathf.FloorToInt(levels.Count*1.5f))
+		if (isCompleted && totalStars >= Mathf.FloorToInt(levels.Count*1.5f))
 			stars = 2;
 
 		//Three stars if three for each level
-		if (totalStars >= levels.Count*3)
+		if (isCompleted && totalStars >= levels.Count*3)
 			stars = 3;
 
 		initialising = false;

@@ -900,6 +900,7 @@ public class Game
         playView.Hide();
         shots = Mathf.Max(1, shots);
 
+        Delays.Forget(DisableTestComplete);
         popupTestComplete.SetActive(true);
 
         Animation anim = popupTestComplete.GetComponent<Animation>();
@@ -999,6 +1000,7 @@ public class Game
         com.draritec.lib.Levels.SaveToPlayerPrefs();
         Courses.Update();
 
+        Delays.Forget(DisableLevelCompletePanel);
         popupLevelComplete.SetActive(true);
     
         Animation anim = popupLevelComplete.GetComponent<Animation>();
@@ -1142,6 +1144,7 @@ public class Game
             return;
         levelPanelOpen = true;
 
+        Delays.Forget(DisableLevelTitle);
         popupLevelTitle.SetActive(true);
         popupLevelTitle.GetComponent<Animation>().Play("PopupPanelIn");
         App.PopupOpened();
@@ -1179,6 +1182,7 @@ public class Game
 
         Animation anim = popupShotTitle.GetComponent<Animation>();
 
+        Delays.Forget(DisableShotTitle);
         popupShotTitle.SetActive(true);
         anim.Play("PopupPanelIn");
         App.PopupOpened();
@@ -1224,6 +1228,7 @@ public class Game
 
         App.PopupOpened();
 
+        Delays.Forget(DisablePause);
         popupPause.SetActive(true);
         popupPause.GetComponent<Animation>().Play("PopupPanelIn");
     }
@@ -1262,6 +1267,7 @@ public class Game
             HideShotTitle();
 
         App.PopupOpened();
+        Delays.Forget(DisableConfirm);
         popupConfirm.SetActive(true);
         popupConfirm.GetComponent<Animation>().Play("PopupPanelIn");
     }

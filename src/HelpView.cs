@@ -53,6 +53,7 @@ public class HelpView {
     }
 
     isOpen = true;
+    Delays.Forget(Disable);
     view.SetActive(true);
     panelAnim.Play("PopupPanelIn");
     panelAnim["PopupPanelIn"].time = 0;

@@ -220,6 +220,7 @@ public class InventoryView {
       ).Delay(0.2f)
     );
 
+    Delays.Forget(screen.SetActive);
     screen.SetActive(true);
     tray.SetActive(true);
     trayAnim.Play("TrayIn");

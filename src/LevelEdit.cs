@@ -354,6 +354,7 @@ public class LevelEdit
 
     Animation anim = problemPanel.GetComponent <Animation> ();
 
+    Delays.Forget (DisableProblemPanel);
     problemPanel.SetActive (true);
     anim.Play ("PopupPanelIn");
 
@@ -395,6 +396,7 @@ public class LevelEdit
 
     Animation anim = settingsPanel.GetComponent <Animation> ();
     
+    Delays.Forget (DisableSettingsPanel);
     settingsPanel.SetActive (true);
     anim.Play ("PopupPanelIn");
 
@@ -428,6 +430,7 @@ public class LevelEdit
 
     renamePanelOpen = true;
 
+    Delays.Forget (DisableNameDialogue);
     renamePanel.SetActive (true);
     
     renamePanel.GetComponent <Animation> ().Play ("PopupPanelIn");
@@ -456,7 +459,7 @@ public class LevelEdit
 
   void RenameLevel ()
   {
-    string name = EGO.FindChild (view, "PopupRenameLevel/NameBox/Name").GetComponent <Text> ().text;
+    string name = EGO.FindChild (view, "PopupRenameLevel/NameBox/Name").GetComponent <InputField> ().text;
 
     App.curLevel.title = name;
 
@@ -474,6 +477,7 @@ public class LevelEdit
 
     limitsPanelOpen = true;
 
+    Delays.Forget (DisableLimits);
     limitsPanel.SetActive (true);
     limitsPanel.GetComponent <Animation> ().Play ("PopupPanelIn");
 

@@ -119,7 +119,10 @@ public class MoleHole : MonoBehaviour
 			return;
 		
 		if(!layout.moleHoles[curTileIdx].isLegal)
+		{
+			curTileIdx++;
 			return;
+		}
 		
 		curAnim.gameObject.SetActive(true);
 		curAnim.Play("MoleIdle");

@@ -47,16 +47,16 @@ public class Pig : MonoBehaviour
 		foreach (var c in collisions.collisions) //Check balls
 		{
 			if (c == null) //Skip not-yet-valid collisions
-				return;
+				continue;
 
 			if (c.collider == null) //Skip non-collisions
-				return;
+				continue;
 
 			if (c.gameObject == null) //Skip non-collisions
-				return;
+				continue;
 
 			if (!c.gameObject.name.ToLower().EndsWith("ball")) //Ignore non-balls
-				return;
+				continue;
 
 			if (Game.inst.state != Game.State.PlayingSimulating) //Ignore hits when not simulating
 				return;

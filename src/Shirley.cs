@@ -47,7 +47,7 @@ public class Shirley : MonoBehaviour
 		//Release all balls
 		if (!releasedMultiball)
 		{
-			if (Game.inst.state == Game.State.PlayingSimulating) //Only trigger during gameplay
+			if (Game.inst != null && Game.inst.state == Game.State.PlayingSimulating) //Only trigger during gameplay
 			{
 				//Send two extra balls, launched outwardly from the current hit
 				var offsetSign = Vector3.Cross(direction, Vector3.up);

@@ -42,6 +42,7 @@ public class Stack {
 			case Tile.Style.PumpkinBumper:
 			case Tile.Style.Cone:
 			case Tile.Style.HayBale:
+			case Tile.Style.MoleHole:
 			case Tile.Style.MudMoleHole:
 				weight += 3;
 				break;

@@ -391,7 +391,7 @@ public class Tile
 		bool isFixed = json["isFixed"].AsBool;
 		GridLocation location = new GridLocation(json["x"].AsInt + offsetX, json["z"].AsInt + offsetZ);
 		Tile tl = Create(layout, style, parent, location, facing, isFixed);
-		if(style == Tile.Style.MoleHole || style == Tile.Style.MudMoleHole)
+		if(tl != null && (style == Tile.Style.MoleHole || style == Tile.Style.MudMoleHole))
 		{
 			tl.moleHoleOrder = json["moleHoleOrder"].AsInt;
 		}

@@ -136,6 +136,7 @@ public class UserLevelSelect
         renamePanelOpen = true;
         App.PopupOpened();
 
+        Delays.Forget(DisableNameDialogue);
         renamePanel.SetActive(true);
         renamePanel.GetComponent<Animation>().Play("PopupPanelIn");
     }
@@ -163,7 +164,7 @@ public class UserLevelSelect
         File.WriteAllText(Path.Combine(Application.persistentDataPath, id + ".json"), levelText.text);
         Resources.UnloadAsset(levelText);
 
-        Level level = UserLevels.Create(id, view.FindChild("PopupRenameLevel/NameBox/Name").GetComponent<Text>().text);
+        Level level = UserLevels.Create(id, view.FindChild("PopupRenameLevel/NameBox/Name").GetComponent<InputField>().text);
         DevPanel.Log("Creating new level \"" + level.title + "\", ID: " + level.id);
 
         UserLevels.Refresh();
@@ -213,6 +214,8 @@ public class UserLevelSelect
         if (levelPanelOpen) { return; }
         levelPanelOpen = true;
 
+        Delays.Forget(DisableLevelPanel);
+        DisableLevelPanel();
         levelPanel.SetActive(true);
         levelPanel.GetComponent<Animation>().Play("PopupPanelIn");
         levelPanel.FindChild("LevelTitle").GetComponent<Text>().text = App.curLevel.title.ToUpper();

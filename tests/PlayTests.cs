@@ -67,7 +67,7 @@ public class PlayTests
 			"click BtnPlay", "aim -150 -150", "hit HayBale", "hit Cone", "hit Pig/Colliders",
 			"animevent Pig/anim SendEvent PIG_LAUNCH_1", "rest", "animevent Pig/anim SendEvent EVENT_PIG_LAUNCH_COMPLETE", again,
 			Place("MudBlock", 1), Place("Fan", 2), Place("Sprinkler", 3),
-			"click BtnPlay", "aim -150 -150", "hit Grass", "wait 0.5", "hit Mud", "wait 0.5",
+			"click BtnPause", "click BtnPauseClose", "enter Fan", "wait 0.4", "leave Fan", "click BtnPlay", "aim -150 -150", "hit Grass", "wait 0.5", "hit Mud", "wait 0.5",
 			"enter Fan", "wait 0.5", "leave Fan", "enter Sprinkler", "wait 0.5", "leave Sprinkler", again,
 			Place("Shirley", 1), Place("PumpkinBumper", 2), "click BtnPlay", "aim -150 -150", "hit Shirley", "hit PumpkinBumper", "rest"));
 
@@ -87,7 +87,9 @@ public class PlayTests
 		double grass = Speed(Step(output, "hit Grass")) - Speed(Step(output, "wait 0.5", 0));
 		double mud = Speed(Step(output, "hit Mud")) - Speed(Step(output, "wait 0.5", 1));
 		Assert.True(grass > 0 && mud > 5 * grass, grass + " " + mud);
-		Assert.True(Velocity(Step(output, "wait 0.5", 2))[0] < Velocity(Step(output, "enter Fan"))[0] - 4);
+		// A ball at rest stays at rest after a pause.
+		Assert.DoesNotContain("+ Level/Ball", Step(output, "wait 0.4"));
+		Assert.True(Velocity(Step(output, "wait 0.5", 2))[0] < Velocity(Step(output, "enter Fan", 1))[0] - 4);
 		Assert.True(Velocity(Step(output, "wait 0.5", 3))[1] > 15);
 
 		Assert.Equal(2, Regex.Matches(Step(output, "hit Shirley"), @"\+ Level/Multiball \(Multiball\)").Count);

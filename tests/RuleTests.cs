@@ -185,6 +185,11 @@ public class RuleTests
 		Assert.Same(copy.GetStack(0, 0).tiles[1], copy.tee);
 		Assert.Equal(Tile.Style.Goal, copy.goals.Single().style);
 		Assert.Equal(1, copy.TilesUsed(Tile.Style.Block));
+
+		// A user mole hole beyond its limit is left out.
+		Layout over = NewLayout();
+		over.FromJson(JSON.Parse("{\"limits\":{},\"tiles\":[{\"style\":\"MoleHole\",\"facing\":\"North\",\"isFixed\":false}]}").AsObject);
+		Assert.Empty(over.allTiles);
 	}
 
 	static void WithOwnLevels(Action test)
@@ -249,7 +254,7 @@ public class RuleTests
 		WithOwnLevels(() => {
 			Engine.Reset(Run.NewData());
 			Level[] a = Register(id + "A", 4);
-			Register(id + "B", 2);
+			Level[] b = Register(id + "B", 2);
 			Register(id + "C", 1);
 			foreach (string c in new[] { "A", "B", "C" }) Courses.Add(id + c);
 			Courses.Update();
@@ -266,6 +271,8 @@ public class RuleTests
 			Courses.Update();
 			Assert.Equal(2, all[0].stars);
 			foreach (Level l in a) l.stars = 3;
+			b[0].completed = true;
+			b[0].stars = 3;
 			Courses.Update();
 			Assert.Equal(3, all[0].stars);
 			Assert.Equal(0, all[1].stars);
