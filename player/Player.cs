@@ -71,7 +71,10 @@ public class Player
 	{
 		string[] a = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if (a.Length == 0 || a[0].StartsWith("#")) return "";
-		switch (a[0].ToLowerInvariant()) {
+		string cmd = a[0].ToLowerInvariant();
+		if (Game.inst == null && new[] { "aim", "hit", "enter", "leave", "rest" }.Contains(cmd)) return "no hole is being played";
+		if (a.Length > 1 && new[] { "click", "type", "slide", "hit", "enter", "leave", "animevent" }.Contains(cmd) && Find(a[1]) == null) return a[1] + " is not found";
+		switch (cmd) {
 			case "help": return help;
 			case "wait": Engine.Run(a.Length > 1 ? F(a[1]) : 1f); break;
 			case "click": {
@@ -96,12 +99,12 @@ public class Player
 			}
 			case "slide": Find(a[1]).GetComponent<Slider>().value = F(a[2]); Engine.Run(0.5f); break;
 			case "hit": Engine.Collide(Ball(), Find(a[1]), "Enter"); Engine.Run(0.1f); break;
-			case "enter": case "leave": Touch(Find(a[1]), a[0] == "enter" ? "Enter" : "Exit"); Engine.Run(0.1f); break;
+			case "enter": case "leave": Touch(Find(a[1]), cmd == "enter" ? "Enter" : "Exit"); Engine.Run(0.1f); break;
 			case "rest": Rest(a.Length > 1 ? a[1] : ""); break;
 			case "animevent": Find(a[1]).SendMessage(a[2], a.Length > 3 ? a[3] : null, SendMessageOptions.DontRequireReceiver); Engine.Run(0.5f); break;
 			case "pause":
 			case "resume":
-				Engine.Pause(a[0] == "pause");
+				Engine.Pause(cmd == "pause");
 				Engine.Run(0.5f);
 				int playing = Engine.Objects().SelectMany(o => o.GetComponents<AudioSource>()).Count(s => s.isPlaying);
 				return ("frame rate " + Application.targetFrameRate + ", sounds playing " + playing + "\n" + Show(false)).Trim();
@@ -123,7 +126,8 @@ public class Player
 		string[] parts = name.Split(new[] { '/' }, 2);
 		GameObject found = Engine.Objects().Where(o => o.name == parts[0]).OrderByDescending(o => o.activeInHierarchy).FirstOrDefault();
 		if (found == null) return GameObject.Find("MainCanvas/" + name);
-		return parts.Length > 1 ? found.transform.Find(parts[1]).gameObject : found;
+		Transform child = parts.Length > 1 ? found.transform.Find(parts[1]) : found.transform;
+		return child == null ? null : child.gameObject;
 	}
 
 	static GameObject Ball()

@@ -26,11 +26,13 @@ public class MenuTests
 		File.Move(level, level + ".away");
 		string output;
 		try {
-			output = Run.Player("click BtnPlay");
+			output = Run.Player("click Sounds/Typo", "hit Goal", "click BtnPlay");
 		} finally {
 			File.Move(level + ".away", level);
 		}
 		Assert.Contains("Level TutorialTrench not found in Resources/levels", output);
+		Assert.Contains("Sounds/Typo is not found", output);
+		Assert.Contains("no hole is being played", Step(output, "hit Goal"));
 		Assert.Contains("CustomEvent(Screen: id=Title)", output);
 		Assert.Contains("MainCanvas/CreatorLocked", output);
 		string courses = Step(output, "click BtnPlay");
