@@ -4,14 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
 using com.draritec.lib;
-
-using Ext = com.draritec.lib.ExtendGameObject;
-using Events = com.draritec.lib.Events;
-using Lvl = com.draritec.lib.Levels;
-using Snd = com.draritec.lib.Sounds;
-using GO = com.draritec.lib.GameObjects;
-using Click = com.draritec.lib.Buttons;
-using Delays = com.draritec.lib.Delays;
+using com.draritec.lib.components;
 
 public class Game
 {
@@ -102,13 +95,13 @@ public class Game
             Translator.SetAutoReplacement("shot", _shots.ToString());
             Translator.SetAutoReplacement("nextShot", (_shots+1).ToString());
             if (popupShotTitle != null)
-                Ext.FindChild(popupShotTitle, "NextShotX").GetComponent<com.draritec.lib.components.LabelTranslate>().Refresh();
+                popupShotTitle.FindChild("NextShotX").GetComponent<LabelTranslate>().Refresh();
             if (popupPause != null)
-                Ext.FindChild(popupPause, "CurShotsXAndParY").GetComponent<com.draritec.lib.components.LabelTranslate>().Refresh();
+                popupPause.FindChild("CurShotsXAndParY").GetComponent<LabelTranslate>().Refresh();
             if (popupLevelComplete != null)
-                Ext.FindChild(popupLevelComplete, "CurShotsXAndParY").GetComponent<com.draritec.lib.components.LabelTranslate>().Refresh();
+                popupLevelComplete.FindChild("CurShotsXAndParY").GetComponent<LabelTranslate>().Refresh();
             if (popupTestComplete != null)
-                Ext.FindChild(popupTestComplete, "XShots").GetComponent<com.draritec.lib.components.LabelTranslate>().Refresh();
+                popupTestComplete.FindChild("XShots").GetComponent<LabelTranslate>().Refresh();
         }
     }
 
@@ -128,13 +121,13 @@ public class Game
 
         // Find scene objects
         camera = Camera.main;
-        bgCamera = GO.FindAnywhere("BG Camera").GetComponent<Camera>();
-        uiCamera = GO.FindAnywhere("UI Camera").GetComponent<Camera>();
-        level = GO.FindAnywhere("Level");
+        bgCamera = GameObjects.FindAnywhere("BG Camera").GetComponent<Camera>();
+        uiCamera = GameObjects.FindAnywhere("UI Camera").GetComponent<Camera>();
+        level = GameObjects.FindAnywhere("Level");
         ball = level.FindChild("Ball");
         ballSensor = level.FindChild("BallTouchSensor");
         blockHolder = level.FindChild("Blocks");
-        background = GO.FindAnywhere("BGCanvas").FindChild("Background").GetComponent<Animation>();
+        background = GameObjects.FindAnywhere("BGCanvas").FindChild("Background").GetComponent<Animation>();
 
         //
         // LEVEL
@@ -152,7 +145,7 @@ public class Game
         // UI
         //
 
-        view = GO.FindAnywhere("MainCanvas");
+        view = GameObjects.FindAnywhere("MainCanvas");
 
         tutorial = view.FindChild("Tutorial");
         popupLevelTitle = view.FindChild("PopupLevelTitle");
@@ -167,7 +160,7 @@ public class Game
         editView = new EditView(view.FindChild("EditMode"));
         playView = new PlayView(view.FindChild("PlayMode"));
 
-        shaun = new Shaun(GO.FindAnywhere("ShaunPPModelV2"));
+        shaun = new Shaun(GameObjects.FindAnywhere("ShaunPPModelV2"));
 
         editor = new LevelEditor(layout, blockHolder, false, view.FindChild("LevelEditor"));
         aimView = new AimView(view.FindChild("Aim2D"));
@@ -177,7 +170,7 @@ public class Game
         popupLevelComplete.SetActive(false);
         popupPause.SetActive(false);
 
-        Click.Init(view, OnClick);
+        Buttons.Init(view, OnClick);
 
         UpdateAudioButtons();
 
@@ -232,7 +225,7 @@ public class Game
         }
 
         // Fade atmos
-        Snd.Play("atmosphere", 0);
+        Sounds.Play("atmosphere", 0);
         FadeAtmosphere();
 
         // Start animations
@@ -336,11 +329,11 @@ public class Game
                 break;
 
             case "BtnSFX":
-                Snd.audioMute = !Snd.audioMute;
+                Sounds.audioMute = !Sounds.audioMute;
                 break;
             
             case "BtnMusic":
-                Snd.musicMute = !Snd.musicMute;
+                Sounds.musicMute = !Sounds.musicMute;
                 break;
             
             case "BtnScreen":
@@ -430,7 +423,7 @@ public class Game
         ActionReplay.StopRecording();
 
         // Stop fan
-        com.draritec.lib.Sounds.Stop("fan_loop");
+        Sounds.Stop("fan_loop");
 
         // Hide anything that might be open
         HideShotTitle();
@@ -495,10 +488,10 @@ public class Game
         state = State.EditingIdle;
 
         // Play the back-to-edit sounds unless the level start sound is playing
-        if (!Snd.IsPlaying("level_start"))
+        if (!Sounds.IsPlaying("level_start"))
         {
-            Snd.Play("back_to_edit");
-            Snd.Play("shaun");
+            Sounds.Play("back_to_edit");
+            Sounds.Play("shaun");
         }
     }
 
@@ -590,14 +583,14 @@ public class Game
                 background["BGToPlay"].speed = 1f;
 
                 // Play the start sounds unless a start or replay sound is playing
-                if (!Snd.IsPlaying("level_start") && !Snd.IsPlaying("play_again"))
+                if (!Sounds.IsPlaying("level_start") && !Sounds.IsPlaying("play_again"))
                 {
-                    Snd.Play("start_play");
-                    Snd.Play("shaun");
+                    Sounds.Play("start_play");
+                    Sounds.Play("shaun");
                 }
 
                 // Start fan
-                com.draritec.lib.Sounds.Play("fan_loop", 0);
+                Sounds.Play("fan_loop", 0);
 
                 // Restart action replay for this attempt
                 ActionReplay.StartRecording();
@@ -611,7 +604,7 @@ public class Game
         ActionReplay.StopRecording();
 
         // Stop fan
-        com.draritec.lib.Sounds.Stop("fan_loop");
+        Sounds.Stop("fan_loop");
 
         HideShotTitle();
 
@@ -638,7 +631,7 @@ public class Game
         collisionMesh.Clear();
 
         // Play animation, audio and reset
-        Snd.Play("play_again");
+        Sounds.Play("play_again");
         StartPlaying();
 
         Analytics.Track("PlayLevelAgain", new Dictionary<string, object>() {
@@ -689,7 +682,7 @@ public class Game
 
     void OnUpdate()
     {
-        Snd.Volume("fan_loop", Fan.fanVolume);
+        Sounds.Volume("fan_loop", Fan.fanVolume);
 
         switch (state)
         {
@@ -745,7 +738,7 @@ public class Game
                 {
                     // Show game won popup
                     tutorial.SetActive(false);
-                    Snd.Play("level_win");
+                    Sounds.Play("level_win");
 
                     if (App.gameMode == App.GameMode.ProvingCustom)
                         TestComplete();
@@ -755,9 +748,9 @@ public class Game
                 else
                 {
                     if (ballVeryClose)
-                        Snd.Play("shaun_quizzical");
+                        Sounds.Play("shaun_quizzical");
                     if (ballPassedClose)
-                        Snd.Play("shaun_annoyed");
+                        Sounds.Play("shaun_annoyed");
 
                     // Show another try
                     ShowShotTitle();
@@ -874,7 +867,7 @@ public class Game
         mesh.name = "Multiball";
         mesh.transform.SetParent(ball.transform.parent, true);
         mesh.transform.position = position;
-        Ext.SetLayer(mesh, "Multiball");
+        mesh.SetLayer("Multiball");
 
         BallHandler bh = mesh.GetComponent<BallHandler>();
         bh.Init();
@@ -915,10 +908,10 @@ public class Game
         parSlider.value = shots+3;
         parValue.text = Mathf.RoundToInt(parSlider.value).ToString();
 
-        Ext.FindChild(popupTestComplete, "XShots").GetComponent<com.draritec.lib.components.LabelTranslate>().Refresh();
-        Ext.FindChild(popupTestComplete, "LevelTitle").GetComponent<UnityEngine.UI.Text>().text = App.curLevel.title.ToUpper();
+        popupTestComplete.FindChild("XShots").GetComponent<LabelTranslate>().Refresh();
+        popupTestComplete.FindChild("LevelTitle").GetComponent<Text>().text = App.curLevel.title.ToUpper();
 
-        com.draritec.lib.DevPanel.Log("Tested " + App.curLevel.id + " in " + shots + " shots with " + layout.userTiles.Count + " tiles");
+        DevPanel.Log("Tested " + App.curLevel.id + " in " + shots + " shots with " + layout.userTiles.Count + " tiles");
 
         App.PopupOpened();
 
@@ -936,7 +929,7 @@ public class Game
             return;
 
         parValue.text = Mathf.RoundToInt(parSlider.value).ToString();
-        Snd.Play("par_detent").audioSource.pitch = Mathf.Lerp(0.8f, 1.2f, Mathf.InverseLerp(parSlider.minValue, parSlider.maxValue, parSlider.value));
+        Sounds.Play("par_detent").audioSource.pitch = Mathf.Lerp(0.8f, 1.2f, Mathf.InverseLerp(parSlider.minValue, parSlider.maxValue, parSlider.value));
     }
 
     void HideTestComplete()
@@ -946,7 +939,7 @@ public class Game
         testPanelOpen = false;
 
         App.curLevel.SetPersistent("Par", Mathf.RoundToInt(parSlider.value));
-        Lvl.SaveToPlayerPrefs();
+        Levels.SaveToPlayerPrefs();
 
         popupTestComplete.GetComponent<Animation>().Play("PopupPanelOut");
         Delays.Invoke(DisableTestComplete, popupTestComplete.GetComponent<Animation>()["PopupPanelOut"].length);
@@ -997,7 +990,7 @@ public class Game
         App.curLevel.time = Time.realtimeSinceStartup - levelStartTime;
         App.curLevel.stars = numStars;
         App.curLevel.SetPersistent("TilesUsed", Mathf.Min(App.curLevel.GetPersistent("TilesUsed", int.MaxValue), layout.userTiles.Count));
-        com.draritec.lib.Levels.SaveToPlayerPrefs();
+        Levels.SaveToPlayerPrefs();
         Courses.Update();
 
         Delays.Forget(DisableLevelCompletePanel);
@@ -1023,7 +1016,7 @@ public class Game
 
         if (!ActionReplay.IsSupported())
         {
-            Ext.FindChild(popupLevelComplete, "BtnActionReplay").SetActive(false);
+            popupLevelComplete.FindChild("BtnActionReplay").SetActive(false);
             Analytics.Track("Everyplay", new Dictionary<string,object>() {
                 { "supported", false }
             });
@@ -1039,14 +1032,14 @@ public class Game
         Delays.Invoke(shaun.SetState, shaunAnim, 0.75f + numStars * 0.5f);
 
         // Debug
-        com.draritec.lib.DevPanel.Log("Completed " + App.curLevel.id + " in " + shots
+        DevPanel.Log("Completed " + App.curLevel.id + " in " + shots
             + " shots with " + layout.userTiles.Count + " tiles (par=" + par + ", stars=" + numStars + ")");
 
         App.PopupOpened();
 
         // Play success sound if music is muted
-        if (Snd.musicMute)
-            Snd.Play("success");
+        if (Sounds.musicMute)
+            Sounds.Play("success");
 
         // Log stats
         Analytics.Track("LevelComplete", new Dictionary<string, object>() {
@@ -1094,11 +1087,11 @@ public class Game
         anim["StarOn"].time = 0;
 
         if (starIdx == 1)
-            Snd.PitchShift(Snd.Play("star"), "C4", "C4");
+            Sounds.PitchShift(Sounds.Play("star"), "C4", "C4");
         if (starIdx == 2)
-            Snd.PitchShift(Snd.Play("star"), "C4", "D4");
+            Sounds.PitchShift(Sounds.Play("star"), "C4", "D4");
         if (starIdx == 3)
-            Snd.PitchShift(Snd.Play("star"), "C4", "E4");
+            Sounds.PitchShift(Sounds.Play("star"), "C4", "E4");
     }
 
     void ResetStar(int starIdx)
@@ -1290,16 +1283,16 @@ public class Game
 
     void UpdateAudioButtons()
     {
-        popupPause.FindChild("BtnSFX/IconOn").SetActive(!Snd.audioMute);
-        popupPause.FindChild("BtnSFX/IconOff").SetActive(Snd.audioMute);
-        popupPause.FindChild("BtnMusic/IconOn").SetActive(!Snd.musicMute);
-        popupPause.FindChild("BtnMusic/IconOff").SetActive(Snd.musicMute);
+        popupPause.FindChild("BtnSFX/IconOn").SetActive(!Sounds.audioMute);
+        popupPause.FindChild("BtnSFX/IconOff").SetActive(Sounds.audioMute);
+        popupPause.FindChild("BtnMusic/IconOn").SetActive(!Sounds.musicMute);
+        popupPause.FindChild("BtnMusic/IconOff").SetActive(Sounds.musicMute);
     }
 
     void FadeAtmosphere() 
     {
         float time = Maths.RandomFloat(1f, 5f);
-        Snd.Fade("atmosphere", Maths.RandomFloat(0, 1), time);
+        Sounds.Fade("atmosphere", Maths.RandomFloat(0, 1), time);
         Delays.Invoke(FadeAtmosphere, time);
     }
 
@@ -1308,8 +1301,8 @@ public class Game
         // Stop action replay
         ActionReplay.StopRecording();
 
-        Snd.FadeOut("fan_loop", 0.2f);
-        Snd.FadeOut("atmosphere", 0.3f);
+        Sounds.FadeOut("fan_loop", 0.2f);
+        Sounds.FadeOut("atmosphere", 0.3f);
         Delays.Forget(FadeAtmosphere);
         Delays.Forget(QuitGame);
         Delays.Forget(HideLevelTitle);
