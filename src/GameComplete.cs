@@ -1,20 +1,16 @@
 using UnityEngine;
-using UG = UnityEngine.GameObject;
-using Buttons = com.draritec.lib.Buttons;
-using Events = com.draritec.lib.Events;
-using GO = com.draritec.lib.GameObjects;
-using EGO = com.draritec.lib.ExtendGameObject;
+using com.draritec.lib;
 
 public class GameComplete
 {
   public static GameComplete inst;
-  public UG view;
+  public GameObject view;
 
   public GameComplete ()
   {
     inst = this;
 
-    view = GO.FindAnywhere ("MainCanvas");
+    view = GameObjects.FindAnywhere ("MainCanvas");
 
     Buttons.Init (view, OnClick);
 
@@ -26,7 +22,7 @@ public class GameComplete
     App.LoadScene ("LevelSelect");
   }
   
-  void OnClick (UG button)
+  void OnClick (GameObject button)
   {
     switch (button.name)
     {

@@ -1,18 +1,7 @@
 using System;
 using UnityEngine;
-using UG = UnityEngine.GameObject;
-using Buttons = com.draritec.lib.Buttons;
-using Delays = com.draritec.lib.Delays;
-using DevPanel = com.draritec.lib.DevPanel;
-using Events = com.draritec.lib.Events;
-using GO = com.draritec.lib.GameObjects;
-using EGO = com.draritec.lib.ExtendGameObject;
-using Level = com.draritec.lib.Level;
-using Levels = com.draritec.lib.Levels;
-using PP = com.draritec.lib.PrefabPool;
-using Sounds = com.draritec.lib.Sounds;
-using Text = UnityEngine.UI.Text;
-using InputField = UnityEngine.UI.InputField;
+using UnityEngine.UI;
+using com.draritec.lib;
 
 public class LevelEdit
 {
@@ -20,9 +9,9 @@ public class LevelEdit
 
   public Layout layout;
   
-  public UG level, blockHolder;
+  public GameObject level, blockHolder;
   
-  public UG view;
+  public GameObject view;
 
   public CameraHandler cameraHandler;
 
@@ -31,22 +20,22 @@ public class LevelEdit
   public Floor floor;
 
   public Camera bgCamera, uiCamera;
-  public UG background;
+  public GameObject background;
 
   public HelpView helpView;
-  UG problemPanel;
+  GameObject problemPanel;
   bool problemPanelOpen;
-  UG settingsPanel;
+  GameObject settingsPanel;
   bool settingsPanelOpen;
-  UG renamePanel;
+  GameObject renamePanel;
   bool renamePanelOpen;
-  UG limitsPanel;
+  GameObject limitsPanel;
   bool limitsPanelOpen;
   
   public static LevelEdit inst;
 
-  UG allTiles;
-  UG levelTiles;
+  GameObject allTiles;
+  GameObject levelTiles;
 
 
   
@@ -54,47 +43,47 @@ public class LevelEdit
   {
     inst = this;
     
-    level = GO.FindAnywhere ("Level");
+    level = GameObjects.FindAnywhere ("Level");
 
-    blockHolder = EGO.FindChild (level, "Blocks");
+    blockHolder = level.FindChild ("Blocks");
 
-    view = GO.FindAnywhere ("MainCanvas");
+    view = GameObjects.FindAnywhere ("MainCanvas");
 
-    bgCamera = GO.FindAnywhere ("BG Camera").GetComponent<Camera> ();
+    bgCamera = GameObjects.FindAnywhere ("BG Camera").GetComponent<Camera> ();
 
-    uiCamera = GO.FindAnywhere ("UI Camera").GetComponent<Camera> ();
+    uiCamera = GameObjects.FindAnywhere ("UI Camera").GetComponent<Camera> ();
 
-    problemPanel = EGO.FindChild (view, "PopupProblem");
+    problemPanel = view.FindChild ("PopupProblem");
 
-    settingsPanel = EGO.FindChild (view, "PopupEditSettings");
+    settingsPanel = view.FindChild ("PopupEditSettings");
 
-    renamePanel = EGO.FindChild (view, "PopupRenameLevel");
+    renamePanel = view.FindChild ("PopupRenameLevel");
     
-    limitsPanel = EGO.FindChild (view, "PopupEditBlocks");
+    limitsPanel = view.FindChild ("PopupEditBlocks");
 
-    background = EGO.FindChild (GO.FindAnywhere ("BGCanvas"), "Background");
+    background = GameObjects.FindAnywhere ("BGCanvas").FindChild ("Background");
 
     layout = new Layout (App.curLevel, blockHolder);
 
-    editor = new LevelEditor (layout, blockHolder, true, EGO.FindChild (view, "LevelEditor"));
+    editor = new LevelEditor (layout, blockHolder, true, view.FindChild ("LevelEditor"));
 
-    floor = new Floor (layout, EGO.FindChild (level, "Floor"));
+    floor = new Floor (layout, level.FindChild ("Floor"));
 
-    helpView = new HelpView (EGO.FindChild (view, "PopupHelp"));
+    helpView = new HelpView (view.FindChild ("PopupHelp"));
 
-    cameraHandler = new CameraHandler (Camera.main, null, null, EGO.FindChild (view, "CamZones"), uiCamera);
+    cameraHandler = new CameraHandler (Camera.main, null, null, view.FindChild ("CamZones"), uiCamera);
 
     cameraHandler.StartEditing ();
 
     bgCamera.backgroundColor = Constants.COLOUR_BG_CREATE;
 
-    allTiles = EGO.FindChild (view, "ScrollerAdd/Contents");
+    allTiles = view.FindChild ("ScrollerAdd/Contents");
 
-    levelTiles = EGO.FindChild (view, "ScrollerRemove/Contents");
+    levelTiles = view.FindChild ("ScrollerRemove/Contents");
 
-    EGO.DestroyAllChildren (allTiles);
+    allTiles.DestroyAllChildren ();
 
-    EGO.DestroyAllChildren (levelTiles);
+    levelTiles.DestroyAllChildren ();
 
     foreach (Tile.Style style in Enum.GetValues (typeof (Tile.Style)))
     {
@@ -102,13 +91,13 @@ public class LevelEdit
       
       if (style == Tile.Style.Tee) continue;
 
-      UG tile1 = PP.Create ("UI/BtnTile", allTiles);
+      GameObject tile1 = PrefabPool.Create ("UI/BtnTile", allTiles);
       
       tile1.name = "BtnAdd" + style.ToString ();
       
       UpdateButton (tile1, style, 0);
       
-      UG tile2 = PP.Create ("UI/BtnTile", levelTiles);
+      GameObject tile2 = PrefabPool.Create ("UI/BtnTile", levelTiles);
       
       tile2.name = "BtnRemove" + style.ToString ();
       
@@ -177,7 +166,7 @@ public class LevelEdit
     App.LoadScene ("UserLevelSelect");
   }
 
-  void OnClick (UG button)
+  void OnClick (GameObject button)
   {
     switch (button.name)
     {
@@ -315,15 +304,15 @@ public class LevelEdit
 
     App.curCourse = Courses.Find (App.curLevel.GetMeta <string> ("Course"));
 
-    EGO.FindChild (background, "Create").SetActive (false);
+    background.FindChild ("Create").SetActive (false);
     
-    EGO.FindChild (background, "Thumb").SetActive (true);
+    background.FindChild ("Thumb").SetActive (true);
     
     layout.CreateThumbnail ();
 
-    EGO.FindChild (background, "Create").SetActive (true);
+    background.FindChild ("Create").SetActive (true);
     
-    EGO.FindChild (background, "Thumb").SetActive (false);
+    background.FindChild ("Thumb").SetActive (false);
   }
 
   public void TestLevel (bool ignoreLimits = false)
@@ -358,13 +347,13 @@ public class LevelEdit
     problemPanel.SetActive (true);
     anim.Play ("PopupPanelIn");
 
-    EGO.FindChild (problemPanel, "NoTee").SetActive (problem == Layout.Problem.NoTee);
+    problemPanel.FindChild ("NoTee").SetActive (problem == Layout.Problem.NoTee);
     
-    EGO.FindChild (problemPanel, "NoGoal").SetActive (problem == Layout.Problem.NoGoal);
+    problemPanel.FindChild ("NoGoal").SetActive (problem == Layout.Problem.NoGoal);
 
-    EGO.FindChild (problemPanel, "IllegalBlocks").SetActive (problem == Layout.Problem.IllegalBlocks);
+    problemPanel.FindChild ("IllegalBlocks").SetActive (problem == Layout.Problem.IllegalBlocks);
 
-    EGO.FindChild (problemPanel, "NoLimits").SetActive (problem == Layout.Problem.NoLimits);
+    problemPanel.FindChild ("NoLimits").SetActive (problem == Layout.Problem.NoLimits);
 
     App.PopupOpened ();
   }
@@ -402,7 +391,7 @@ public class LevelEdit
 
     App.PopupOpened ();
 
-    EGO.FindChild (settingsPanel, "LevelTitle").GetComponent <Text> ().text = App.curLevel.title.ToUpper ();
+    settingsPanel.FindChild ("LevelTitle").GetComponent <Text> ().text = App.curLevel.title.ToUpper ();
   }
 
   void HideSettings ()
@@ -437,7 +426,7 @@ public class LevelEdit
 
     App.PopupOpened ();
 
-    EGO.FindChild (renamePanel, "NameBox/Name").GetComponent <InputField> ().text = App.curLevel.title.ToUpper ();
+    renamePanel.FindChild ("NameBox/Name").GetComponent <InputField> ().text = App.curLevel.title.ToUpper ();
   }
 
   void HideNameDialogue ()
@@ -459,7 +448,7 @@ public class LevelEdit
 
   void RenameLevel ()
   {
-    string name = EGO.FindChild (view, "PopupRenameLevel/NameBox/Name").GetComponent <InputField> ().text;
+    string name = view.FindChild ("PopupRenameLevel/NameBox/Name").GetComponent <InputField> ().text;
 
     App.curLevel.title = name;
 
@@ -494,7 +483,7 @@ public class LevelEdit
       
       if (style == Tile.Style.Tee) continue;
 
-      UG btn = EGO.FindInImmediateChildren (levelTiles, "BtnRemove" + style.ToString ());
+      GameObject btn = levelTiles.FindInImmediateChildren ("BtnRemove" + style.ToString ());
 
       int amount = layout.TilesMax (style);
 
@@ -504,17 +493,17 @@ public class LevelEdit
     }
   }
 
-  void UpdateButton (UG button, Tile.Style style, int amount)
+  void UpdateButton (GameObject button, Tile.Style style, int amount)
   {
-    EGO.FindChild (button, "Icon").SetActive (true);
+    button.FindChild ("Icon").SetActive (true);
     
-    EGO.FindChild (button, "Plus").SetActive (false);
+    button.FindChild ("Plus").SetActive (false);
     
-    EGO.FindChild (button, "BG_Unavailable").SetActive (false);
+    button.FindChild ("BG_Unavailable").SetActive (false);
     
-    EGO.FindChild (button, "BG_Available").SetActive (true);
+    button.FindChild ("BG_Available").SetActive (true);
 
-    foreach (UG child in EGO.Children (EGO.FindChild (button, "Icon")))
+    foreach (GameObject child in button.FindChild ("Icon").Children ())
     {
       child.SetActive (child.name == style.ToString () ? true : false);
     }
@@ -522,11 +511,11 @@ public class LevelEdit
     UpdateButtonAmount (button, amount);
   }
 
-  void UpdateButtonAmount (UG button, int amount)
+  void UpdateButtonAmount (GameObject button, int amount)
   {
-    EGO.FindChild (button, "Amount").SetActive (amount > 0);
+    button.FindChild ("Amount").SetActive (amount > 0);
     
-    EGO.FindChild (button, "Amount/Count").GetComponent <Text> ().text = amount.ToString ();
+    button.FindChild ("Amount/Count").GetComponent <Text> ().text = amount.ToString ();
   }
 
   void HideLimits ()

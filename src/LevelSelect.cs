@@ -2,26 +2,15 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UG = UnityEngine.GameObject;
-using Buttons = com.draritec.lib.Buttons;
-using DevPanel = com.draritec.lib.DevPanel;
-using Events = com.draritec.lib.Events;
-using GO = com.draritec.lib.GameObjects;
-using EGO = com.draritec.lib.ExtendGameObject;
-using Level = com.draritec.lib.Level;
-using Levels = com.draritec.lib.Levels;
-using PP = com.draritec.lib.PrefabPool;
-using Sounds = com.draritec.lib.Sounds;
-using Textures = com.draritec.lib.Textures;
-using Text = UnityEngine.UI.Text;
+using com.draritec.lib;
 
 public class LevelSelect
 {
   public static LevelSelect inst;
 
-  public UG view;
+  public GameObject view;
 
-  UG levels;
+  GameObject levels;
 
   List <RawImage> allRawImages = new List <RawImage> ();
   
@@ -29,51 +18,51 @@ public class LevelSelect
   {
     inst = this;
 
-    view = GO.FindAnywhere ("MainCanvas");
+    view = GameObjects.FindAnywhere ("MainCanvas");
 
-    levels = EGO.FindChild (view, "Levels");
+    levels = view.FindChild ("Levels");
 
-    UG stars = EGO.FindChild (view, "Stars");
+    GameObject stars = view.FindChild ("Stars");
 
-    EGO.FindChild (stars, "StarOn1").SetActive (App.curCourse.stars >= 1);
+    stars.FindChild ("StarOn1").SetActive (App.curCourse.stars >= 1);
     
-    EGO.FindChild (stars, "StarOn2").SetActive (App.curCourse.stars >= 2);
+    stars.FindChild ("StarOn2").SetActive (App.curCourse.stars >= 2);
     
-    EGO.FindChild (stars, "StarOn3").SetActive (App.curCourse.stars >= 3);
+    stars.FindChild ("StarOn3").SetActive (App.curCourse.stars >= 3);
 
-    EGO.FindChild (stars, "StarOff1").SetActive (App.curCourse.stars < 1);
+    stars.FindChild ("StarOff1").SetActive (App.curCourse.stars < 1);
     
-    EGO.FindChild (stars, "StarOff2").SetActive (App.curCourse.stars < 2);
+    stars.FindChild ("StarOff2").SetActive (App.curCourse.stars < 2);
     
-    EGO.FindChild (stars, "StarOff3").SetActive (App.curCourse.stars < 3);
+    stars.FindChild ("StarOff3").SetActive (App.curCourse.stars < 3);
     
     for (int i = 0; i < Mathf.Min (9, App.curCourse.levels.Count); i ++)
     {
       Level level = App.curCourse.levels [i];
       
-      UG container = EGO.FindChild (levels, "Container" + i.ToString ());
+      GameObject container = levels.FindChild ("Container" + i.ToString ());
 
-      UG levelView = PP.Create ("UI/LevelView", container);
+      GameObject levelView = PrefabPool.Create ("UI/LevelView", container);
 
       levelView.name = level.id;
       
-      EGO.FindChild (levelView, "Locked").SetActive (level.locked);
+      levelView.FindChild ("Locked").SetActive (level.locked);
       
-      EGO.FindChild (levelView, "Unlocked").SetActive (! level.locked);
+      levelView.FindChild ("Unlocked").SetActive (! level.locked);
       
-      EGO.FindChild (levelView, "Stars").SetActive (level.completed);
+      levelView.FindChild ("Stars").SetActive (level.completed);
       
-      EGO.FindChild (levelView, "Stars/StarOn1").SetActive (level.stars >= 1);
+      levelView.FindChild ("Stars/StarOn1").SetActive (level.stars >= 1);
       
-      EGO.FindChild (levelView, "Stars/StarOn2").SetActive (level.stars >= 2);
+      levelView.FindChild ("Stars/StarOn2").SetActive (level.stars >= 2);
       
-      EGO.FindChild (levelView, "Stars/StarOn3").SetActive (level.stars >= 3);
+      levelView.FindChild ("Stars/StarOn3").SetActive (level.stars >= 3);
 
-      EGO.FindChild (levelView, "Stars/StarOff1").SetActive (level.stars < 1);
+      levelView.FindChild ("Stars/StarOff1").SetActive (level.stars < 1);
       
-      EGO.FindChild (levelView, "Stars/StarOff2").SetActive (level.stars < 2);
+      levelView.FindChild ("Stars/StarOff2").SetActive (level.stars < 2);
       
-      EGO.FindChild (levelView, "Stars/StarOff3").SetActive (level.stars < 3);
+      levelView.FindChild ("Stars/StarOff3").SetActive (level.stars < 3);
       
       Textures.LoadFromStreamingAssets ("LevelThumbs/" + level.id + ".png", delegate (Texture thumb) {
         
@@ -83,7 +72,7 @@ public class LevelSelect
           return;
         }
 
-        RawImage image = EGO.FindChild (levelView, "LevelMask/LevelGraphic").GetComponent <RawImage> ();
+        RawImage image = levelView.FindChild ("LevelMask/LevelGraphic").GetComponent <RawImage> ();
 
         image.texture = thumb;
 
@@ -102,7 +91,7 @@ public class LevelSelect
     App.LoadScene ("CourseSelect");
   }
 
-  void OnClick (UG button)
+  void OnClick (GameObject button)
   {
     switch (button.name)
     {
@@ -120,7 +109,7 @@ public class LevelSelect
     }
   }
 
-  void LevelClicked (UG button)
+  void LevelClicked (GameObject button)
   {
     App.curLevel = Levels.Find (button.transform.parent.parent.name);
 

@@ -1,34 +1,29 @@
 using UnityEngine;
-using UG = UnityEngine.GameObject;
-using Buttons = com.draritec.lib.Buttons;
-using DevPanel = com.draritec.lib.DevPanel;
-using Events = com.draritec.lib.Events;
-using GO = com.draritec.lib.GameObjects;
-using EGO = com.draritec.lib.ExtendGameObject;
+using com.draritec.lib;
 
 public class Title
 {
   public static Title inst;
 
-  public UG view;
+  public GameObject view;
 
   public Title ()
   {
     inst = this;
 
-    view = GO.FindAnywhere ("MainCanvas");
+    view = GameObjects.FindAnywhere ("MainCanvas");
     
-    EGO.FindChild (view, "CreatorLocked").SetActive (Courses.all [1].isLocked);
+    view.FindChild ("CreatorLocked").SetActive (Courses.all [1].isLocked);
     
-    EGO.FindChild (view, "CreatorUnlocked").SetActive (! Courses.all [1].isLocked);
+    view.FindChild ("CreatorUnlocked").SetActive (! Courses.all [1].isLocked);
 
     Buttons.Init (view, OnClick);
 
     if (! ActionReplay.everyplayRecordingReady || ! ActionReplay.IsSupported ())
     {
-      EGO.FindChild (view, "CreatorLocked/BtnWatchReplay").SetActive (false);
+      view.FindChild ("CreatorLocked/BtnWatchReplay").SetActive (false);
 
-      EGO.FindChild (view, "CreatorUnlocked/BtnWatchReplay").SetActive (false);
+      view.FindChild ("CreatorUnlocked/BtnWatchReplay").SetActive (false);
 
       Events.Listen ("EVENT_ACTIONREPLAY_READY", OnActionReplayReady, true);
     }
@@ -38,9 +33,9 @@ public class Title
 
   void OnActionReplayReady ()
   {
-    EGO.FindChild (view, "CreatorLocked/BtnWatchReplay").SetActive (ActionReplay.IsSupported ());
+    view.FindChild ("CreatorLocked/BtnWatchReplay").SetActive (ActionReplay.IsSupported ());
 
-    EGO.FindChild (view, "CreatorUnlocked/BtnWatchReplay").SetActive (ActionReplay.IsSupported ());
+    view.FindChild ("CreatorUnlocked/BtnWatchReplay").SetActive (ActionReplay.IsSupported ());
   }
 
   void OnBack ()
@@ -50,7 +45,7 @@ public class Title
     Application.Quit ();
   }
 
-  void OnClick (UG button)
+  void OnClick (GameObject button)
   {
     switch (button.name)
     {
