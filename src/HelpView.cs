@@ -3,8 +3,6 @@ using UnityEngine;
 using com.draritec.lib;
 using com.draritec.lib.components;
 
-using Tile_Style = Tile.Style;
-
 public class HelpView {
 
   public enum Pages {

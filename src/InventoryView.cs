@@ -6,15 +6,13 @@ using com.draritec.lib.components;
 
 using Holoville.HOTween;
 
-using Tile_Style = Tile.Style;
-
 public class InventoryView {
 
   public GameObject view;
   public Layout layout;
 
   public GameObject slots;
-  public Tile_Style[] slotContents = new Tile_Style[4];
+  public Tile.Style[] slotContents = new Tile.Style[4];
 
   public bool trayOpen;
 
@@ -28,7 +26,7 @@ public class InventoryView {
   bool allowTray;
   bool ignoreLimits;
   int selectingSlotIdx = -1;
-  List<Tile_Style> tilesAllowed;
+  List<Tile.Style> tilesAllowed;
 
   public InventoryView(GameObject view, Layout layout) {
     Debug.Log("InventoryView "+(Game.inst==null));
@@ -52,9 +50,9 @@ public class InventoryView {
     tray.SetActive(false);
 
     if(ignoreLimits) {
-      tilesAllowed = new List<Tile_Style>();
-      tilesAllowed.AddRange((Tile_Style[])System.Enum.GetValues(typeof(Tile_Style)));
-      tilesAllowed.Remove(Tile_Style.Unknown);
+      tilesAllowed = new List<Tile.Style>();
+      tilesAllowed.AddRange((Tile.Style[])System.Enum.GetValues(typeof(Tile.Style)));
+      tilesAllowed.Remove(Tile.Style.Unknown);
     } else {
       tilesAllowed = layout.TilesAllowed();
     }
@@ -74,7 +72,7 @@ public class InventoryView {
     slots = panel.FindChild("Slots"+(allowTray ? "4" : tilesAllowed.Count.ToString()));
 
     for(int idx=0; idx<slotCount; ++idx) {
-      Tile_Style style = allowTray ? Tile_Style.Unknown : tilesAllowed[idx];
+      Tile.Style style = allowTray ? Tile.Style.Unknown : tilesAllowed[idx];
 
       GameObject slot = slots.FindChild("Slot"+idx);
 
@@ -90,7 +88,7 @@ public class InventoryView {
 
     trayContents.DestroyAllChildren();
 
-    foreach(Tile_Style style in tilesAllowed) {
+    foreach(Tile.Style style in tilesAllowed) {
       GameObject button = PrefabPool.Create("UI/BtnTile", trayContents);
       button.name = "Btn"+style.ToString();
       UpdateButton(button, style);
@@ -126,7 +124,7 @@ public class InventoryView {
       return;
     }
 
-    Tile_Style newStyle = (Tile_Style)System.Enum.Parse(typeof(Tile_Style), button.name.Substring(3));
+    Tile.Style newStyle = (Tile.Style)System.Enum.Parse(typeof(Tile.Style), button.name.Substring(3));
     slotContents[selectingSlotIdx] = newStyle;
 
     UpdateButton(slots.FindChild("BtnSlot"+selectingSlotIdx), newStyle);
@@ -147,8 +145,8 @@ public class InventoryView {
     ShowTray(slotIdx);
   }
 
-  void UpdateButton(GameObject button, Tile_Style style) {
-    if(style == Tile_Style.Unknown) {
+  void UpdateButton(GameObject button, Tile.Style style) {
+    if(style == Tile.Style.Unknown) {
       button.FindChild("Icon").SetActive(false);
       button.FindChild("Plus").SetActive(true);
       button.FindChild("Amount").SetActive(false);
@@ -168,15 +166,15 @@ public class InventoryView {
   }
 
   public void UpdateStyleAmounts() {
-    foreach(Tile_Style style in System.Enum.GetValues(typeof(Tile_Style))) {
-      if(style == Tile_Style.Unknown) {
+    foreach(Tile.Style style in System.Enum.GetValues(typeof(Tile.Style))) {
+      if(style == Tile.Style.Unknown) {
         continue;
       }
 
       UpdateStyleAmount(style);
     }
   }
-  public void UpdateStyleAmount(Tile_Style style) {
+  public void UpdateStyleAmount(Tile.Style style) {
     for(int idx=0; idx<slotCount; ++idx) {
       if(slotContents[idx] != style) {
         continue;
@@ -191,7 +189,7 @@ public class InventoryView {
     }
   }
 
-  void UpdateButtonAmount(GameObject button, Tile_Style style) {
+  void UpdateButtonAmount(GameObject button, Tile.Style style) {
     if(ignoreLimits) {
       return;
     }
