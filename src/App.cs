@@ -37,8 +37,8 @@ public static class App {
 		}
 	}
 
-	private static com.draritec.lib.Level _curLevel;
-	public static com.draritec.lib.Level curLevel {
+	private static Level _curLevel;
+	public static Level curLevel {
 		get { return _curLevel; }
 		set {
 			_curLevel = value;
@@ -202,7 +202,7 @@ public static class App {
 		curCourse.isLocked = false;
 
 
-		foreach (com.draritec.lib.Level level in Levels.all) {
+		foreach (Level level in Levels.all) {
 			level.SetMeta("UserGenerated", false);
 
 			if (level.GetPersistent("Version", 0) >= Levels.version) continue;
@@ -254,7 +254,7 @@ public static class App {
 
 	////
 
-	private static void SwitchLevel(com.draritec.lib.Level level) {
+	private static void SwitchLevel(Level level) {
 		if (level == null) return;
 		if (LevelEdit.inst == null) return;
 
@@ -312,7 +312,7 @@ public static class App {
 	public static void LoadScene(string sceneName) {
 		if (PlayerPrefs.GetInt("GameCompleteShown", 0) == 0) {
 			bool allLevelsDone = true;
-			foreach (com.draritec.lib.Level level in Levels.all) {
+			foreach (Level level in Levels.all) {
 				if (level.GetMeta<bool>("UserGenerated")) continue;
 				if (!level.completed) allLevelsDone = false;
 			}
@@ -679,7 +679,7 @@ public static class App {
 	
 	////
 
-	public static string GetLevelJSON(com.draritec.lib.Level level) {
+	public static string GetLevelJSON(Level level) {
 		string jsonStr;
 
 		if (level.GetMeta<bool>("UserGenerated")) {

@@ -263,7 +263,7 @@ public class CameraHandler
 	Vector3 WorldPos (Vector2 screenPos)
 	{
 		float dist;
-		Ray ray = UnityEngine.Camera.main.ScreenPointToRay (screenPos);
+		Ray ray = Camera.main.ScreenPointToRay (screenPos);
 		if (!groundPlane.Raycast (ray, out dist)) {
 			return Vector3.down;
 		} 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using com.draritec.lib;
+using com.draritec.lib.components;
 using System;
 
 public class Goal : MonoBehaviour 
@@ -21,9 +22,9 @@ public class Goal : MonoBehaviour
 	[NonSerialized]
 	public bool ballPassedClose;
 
-	com.draritec.lib.components.TrackCollisions goalSensorCollisions;
-	com.draritec.lib.components.TrackCollisions goalCloseCollisions;
-	com.draritec.lib.components.TrackCollisions goalVeryCloseCollisions;
+	TrackCollisions goalSensorCollisions;
+	TrackCollisions goalCloseCollisions;
+	TrackCollisions goalVeryCloseCollisions;
 
 	bool prevBallClose;
 	float ballCloseTime;
@@ -32,9 +33,9 @@ public class Goal : MonoBehaviour
 	
 	void Start()
 	{
-		goalSensorCollisions = goalSensor.GetComponent<com.draritec.lib.components.TrackCollisions>();
-		goalCloseCollisions = closeSensor.GetComponent<com.draritec.lib.components.TrackCollisions>();
-		goalVeryCloseCollisions = veryCloseSensor.GetComponent<com.draritec.lib.components.TrackCollisions>();
+		goalSensorCollisions = goalSensor.GetComponent<TrackCollisions>();
+		goalCloseCollisions = closeSensor.GetComponent<TrackCollisions>();
+		goalVeryCloseCollisions = veryCloseSensor.GetComponent<TrackCollisions>();
 	}
     
     void Update()

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using com.draritec.lib;
+using com.draritec.lib.components;
 using SimpleJSON;
 
 public class Layout {
@@ -252,7 +253,7 @@ public class Layout {
 		camera.orthographic = true;
 		camera.orthographicSize = 2.5f;
 		var path = Path.Combine(Application.persistentDataPath, App.curLevel.id + ".png");
-		com.draritec.lib.Textures.RenderCamerasToPNG(path, new List<Camera>{bgCamera,camera}, 256, 256, 24, 1);
+		Textures.RenderCamerasToPNG(path, new List<Camera>{bgCamera,camera}, 256, 256, 24, 1);
 		DevPanel.Log("Saved thumbnail to " + path);
 		
 		camera.orthographic = false;
@@ -271,11 +272,11 @@ public class Layout {
 	}
 	
 	public void Pause() {
-		foreach (var tile in allTiles) foreach (var helper in tile.clip.GetComponentsInChildren<com.draritec.lib.components.AnimationHelper>()) helper.Pause();
+		foreach (var tile in allTiles) foreach (var helper in tile.clip.GetComponentsInChildren<AnimationHelper>()) helper.Pause();
 	}
 	
 	public void Unpause() {
-		foreach (var tile in allTiles) foreach (var helper in tile.clip.GetComponentsInChildren<com.draritec.lib.components.AnimationHelper>()) helper.Unpause();
+		foreach (var tile in allTiles) foreach (var helper in tile.clip.GetComponentsInChildren<AnimationHelper>()) helper.Unpause();
 	}
 	
 	public void Destroy() {

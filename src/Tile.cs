@@ -437,9 +437,9 @@ public class Tile
 		UpdateMaterial();
 	}
 
-	public SimpleJSON.JSONClass AsJson()
+	public JSONClass AsJson()
 	{
-		SimpleJSON.JSONClass obj = new JSONClass();
+		JSONClass obj = new JSONClass();
 		obj.Add("style", style.ToString());
 		obj.Add("isFixed", isFixed.ToString());
 		obj.Add("x", location.x.ToString());

@@ -136,7 +136,7 @@ namespace com.draritec.lib
 			if(saveNow)
             {
                 PlayerPrefs.Save();
-                lib.Events.Send("levels_progress_changed");
+                Events.Send("levels_progress_changed");
             }
 
             this.dirty = false;

@@ -47,9 +47,9 @@ namespace com.draritec.lib {
 			this.testNoLiveUpdate = testNoLiveUpdate;
 			
 			// Build version check
-			if (PlayerPrefs.GetString("UpdaterBuildVersion_" + id, string.Empty) != lib.Build.majorMinorRevision) {
+			if (PlayerPrefs.GetString("UpdaterBuildVersion_" + id, string.Empty) != Build.majorMinorRevision) {
 				if (!silent) DevPanel.Log("Updater(" + id+ "): New version of app, using default data");
-				PlayerPrefs.SetString("UpdaterBuildVersion_"+id, lib.Build.majorMinorRevision);
+				PlayerPrefs.SetString("UpdaterBuildVersion_"+id, Build.majorMinorRevision);
 				PlayerPrefs.SetString("UpdaterJSON_"+id, defaultJSON);
 				PlayerPrefs.Save();
 			}
