@@ -273,8 +273,7 @@ public class CameraHandler
 	public bool IsOnScreen (GameObject item)
 	{
 		var pos = (Vector2)camera.WorldToScreenPoint (item.transform.position);
-		bool onScreen = RectTransformUtility.RectangleContainsScreenPoint (this.onScreen, pos, uiCamera);
-		return onScreen;
+		return RectTransformUtility.RectangleContainsScreenPoint (onScreen, pos, uiCamera);
 	}
 
 	public void Destroy ()

@@ -34,7 +34,7 @@ public class InventoryView {
     this.view = view;
     this.layout = layout;
 
-    ignoreLimits = Game.inst==null ? true : false;
+    ignoreLimits = Game.inst==null;
     if(Layout.ignoreLimits) {
       ignoreLimits = true;
     }
@@ -159,7 +159,7 @@ public class InventoryView {
     button.FindChild("Amount").SetActive(!ignoreLimits);
 
     foreach(GameObject child in button.FindChild("Icon").Children()) {
-      child.SetActive(child.name == style.ToString() ? true : false);
+      child.SetActive(child.name == style.ToString());
     }
 
     UpdateButtonAmount(button, style);
@@ -197,7 +197,7 @@ public class InventoryView {
     int count = layout.TilesRemaining(style);
 
     button.FindChild("BG_Unavailable").SetActive(count == 0);
-    button.FindChild("BG_Available").SetActive(count == 0 ? false : true);
+    button.FindChild("BG_Available").SetActive(count != 0);
 
     button.FindChild("Amount/Count").GetComponent<UnityEngine.UI.Text>().text = count.ToString();
   }

@@ -265,7 +265,7 @@ public class LevelEdit
 
     if (button.name.StartsWith ("BtnAdd"))
     {
-      Tile.Style style = (Tile.Style)Enum.Parse (typeof (Tile.Style), (button.name.Substring (6)));
+      Tile.Style style = (Tile.Style)Enum.Parse (typeof (Tile.Style), button.name.Substring (6));
 
       layout.AdjustLimit (style, 1);
       UpdateAmounts ();
@@ -489,7 +489,7 @@ public class LevelEdit
 
       UpdateButtonAmount (btn, amount);
 
-      btn.SetActive (amount > 0 ? true : false);
+      btn.SetActive (amount > 0);
     }
   }
 
@@ -505,7 +505,7 @@ public class LevelEdit
 
     foreach (GameObject child in button.FindChild ("Icon").Children ())
     {
-      child.SetActive (child.name == style.ToString () ? true : false);
+      child.SetActive (child.name == style.ToString ());
     }
     
     UpdateButtonAmount (button, amount);

@@ -108,7 +108,7 @@ public class Shirley : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		Delays.Forget(new System.Action<bool>(SetCollisions));
+		Delays.Forget(SetCollisions);
 		Delays.Forget(ShirleyHit);
 	}
 }

@@ -412,7 +412,7 @@ public class Tile
         this.location = location;
         stack.tiles.Add(this);
 
-        clip.transform.localPosition = new Vector3(this.location.x, (float)stack.GetPosition(this) / 4f, this.location.z);
+        clip.transform.localPosition = new Vector3(this.location.x, stack.GetPosition(this) / 4f, this.location.z);
 
         if (!creating)
         {

@@ -119,7 +119,7 @@ namespace com.draritec.lib
         else peaks.RemoveAt(i);
       }
 
-      shakeSpeed = (float) peakCount / speedAverageTime; //peaks per second over the last 0.6 secs
+      shakeSpeed = peakCount / speedAverageTime; //peaks per second over the last 0.6 secs
 
       //get rid of tiny jitters, filter it
       shakeSpeedFiltered = Mathf.Lerp(shakeSpeedFiltered, shakeSpeed, averageFactor * Time.deltaTime);

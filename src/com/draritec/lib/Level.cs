@@ -48,7 +48,7 @@ namespace com.draritec.lib
         public int stars { get { return this._stars; } set { if(value<=this._stars) return; this._stars = value; this.dirty = true;} }
         public Level next { get { return Levels.Next(this); } }
         public Level prev { get { return Levels.Prev(this); } }
-        public bool isFinalLevel { get { return (this.idx == Levels.all.Count - 1 ? true : false); } }
+        public bool isFinalLevel { get { return this.idx == Levels.all.Count - 1; } }
 
         public Level()
         {
@@ -114,7 +114,7 @@ namespace com.draritec.lib
         public string GetPersistent(string key, string defaultVal) { return PlayerPrefs.GetString(Levels.savePrefix + this.id + "_persistent_" + key, defaultVal); }
         public int GetPersistent(string key, int defaultVal) { return PlayerPrefs.GetInt(Levels.savePrefix + this.id + "_persistent_" + key, defaultVal); }
         public float GetPersistent(string key, float defaultVal) { return PlayerPrefs.GetFloat(Levels.savePrefix + this.id + "_persistent_" + key, defaultVal); }
-        public bool GetPersistent(string key, bool defaultVal) { return (PlayerPrefs.GetInt(Levels.savePrefix + this.id + "_persistent_" + key, (defaultVal == true ? 1 : 0)) == 1 ? true : false); }
+        public bool GetPersistent(string key, bool defaultVal) { return PlayerPrefs.GetInt(Levels.savePrefix + this.id + "_persistent_" + key, (defaultVal == true ? 1 : 0)) == 1; }
 
 
         // Save/Load stuff
@@ -151,13 +151,13 @@ namespace com.draritec.lib
             if (!PlayerPrefs.HasKey(Levels.savePrefix + this.id + "locked"))
                 didLoadEverything = false;
 		    else
-            	this._locked = (PlayerPrefs.GetInt(Levels.savePrefix + this.id + "locked") == 1 ? true : false);
+            	this._locked = PlayerPrefs.GetInt(Levels.savePrefix + this.id + "locked") == 1;
 
 		   
             if (!PlayerPrefs.HasKey(Levels.savePrefix + this.id + "completed"))
                 didLoadEverything = false;
             else
-                this._completed = (PlayerPrefs.GetInt(Levels.savePrefix + this.id + "completed") == 1 ? true : false);
+                this._completed = PlayerPrefs.GetInt(Levels.savePrefix + this.id + "completed") == 1;
 
 			
             if (!PlayerPrefs.HasKey(Levels.savePrefix + this.id + "score"))
