@@ -9,18 +9,18 @@ public static class Courses
 
 	public static void Add(string id)
 	{
-		var levelData = new Course();
-		levelData.id = id;
-		levelData.Update();
-		all.Add(levelData);
+		var course = new Course();
+		course.id = id;
+		course.Update();
+		all.Add(course);
 	}
 
 	public static Course Find(string id)
 	{
 		//Find the course with this id
-		foreach (var l in all)
-			if (l.id == id)
-				return l;
+		foreach (var c in all)
+			if (c.id == id)
+				return c;
 
 		return null;
 	}

@@ -763,15 +763,15 @@ public class Game
     public void AddGhostBall(Vector3 shotDir, float shotPower)
     {
         // Clone ball prefab
-        GameObject mesh = GameObject.Instantiate(Resources.Load("prefabs/Ball")) as GameObject;
-        mesh.name = "Ball";
-        mesh.transform.SetParent(ball.transform.parent, true);
+        GameObject newBall = GameObject.Instantiate(Resources.Load("prefabs/Ball")) as GameObject;
+        newBall.name = "Ball";
+        newBall.transform.SetParent(ball.transform.parent, true);
 
         // Set transform to this one, launch
-        mesh.transform.position = ball.transform.position;
-        mesh.transform.localRotation = ball.transform.localRotation;
+        newBall.transform.position = ball.transform.position;
+        newBall.transform.localRotation = ball.transform.localRotation;
 
-        BallHandler bh = mesh.GetComponent<BallHandler>();
+        BallHandler bh = newBall.GetComponent<BallHandler>();
         bh.Init();
         bh.SetStyle(BallHandler.Style.Ghost);
         bh.Launch(shotDir, shotPower);
@@ -863,13 +863,13 @@ public class Game
             return;
 
         // Clone ball prefab
-        GameObject mesh = GameObject.Instantiate(Resources.Load("prefabs/Ball")) as GameObject;
-        mesh.name = "Multiball";
-        mesh.transform.SetParent(ball.transform.parent, true);
-        mesh.transform.position = position;
-        mesh.SetLayer("Multiball");
+        GameObject newBall = GameObject.Instantiate(Resources.Load("prefabs/Ball")) as GameObject;
+        newBall.name = "Multiball";
+        newBall.transform.SetParent(ball.transform.parent, true);
+        newBall.transform.position = position;
+        newBall.SetLayer("Multiball");
 
-        BallHandler bh = mesh.GetComponent<BallHandler>();
+        BallHandler bh = newBall.GetComponent<BallHandler>();
         bh.Init();
         bh.SetStyle(BallHandler.Style.Multiball);
         bh.Launch(velocity, velocity.magnitude);

@@ -91,17 +91,17 @@ public class LevelEdit
       
       if (style == Tile.Style.Tee) continue;
 
-      GameObject tile1 = PrefabPool.Create ("UI/BtnTile", allTiles);
+      GameObject addButton = PrefabPool.Create ("UI/BtnTile", allTiles);
       
-      tile1.name = "BtnAdd" + style.ToString ();
+      addButton.name = "BtnAdd" + style.ToString ();
       
-      UpdateButton (tile1, style, 0);
+      UpdateButton (addButton, style, 0);
       
-      GameObject tile2 = PrefabPool.Create ("UI/BtnTile", levelTiles);
+      GameObject removeButton = PrefabPool.Create ("UI/BtnTile", levelTiles);
       
-      tile2.name = "BtnRemove" + style.ToString ();
+      removeButton.name = "BtnRemove" + style.ToString ();
       
-      UpdateButton (tile2, style, layout.TilesMax (style));
+      UpdateButton (removeButton, style, layout.TilesMax (style));
     }
 
     Buttons.Init (view, OnClick);

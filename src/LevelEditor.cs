@@ -399,13 +399,13 @@ public class LevelEditor {
 		
 		// Spawn tile under the mouse
 		
-		Tile new_tile = Tile.Create(layout, tileStyle, blockHolder, Tile.Snap(worldTarget), latestFacing, creatingLevel);
+		Tile newTile = Tile.Create(layout, tileStyle, blockHolder, Tile.Snap(worldTarget), latestFacing, creatingLevel);
 		
 		latestStyle = tileStyle;
 		
 		inventory.UpdateStyleAmount(tileStyle);
 		
-		if (new_tile == null)
+		if (newTile == null)
 		{
 			Sounds.Play("error");
 			return;
@@ -429,7 +429,7 @@ public class LevelEditor {
 		
 		// Drag
 		
-		draggingTile = new_tile;
+		draggingTile = newTile;
 			
 		state = State.DraggingTile;
 	}
