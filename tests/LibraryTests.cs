@@ -23,7 +23,7 @@ public class LibraryTests : IDisposable
 	static string Fresh() {
 		string dir = Run.NewData();
 		Engine.Reset(dir);
-		Events.Send("h4_wake");
+		Events.Send("test_wake");
 		Engine.Frame();
 		return dir;
 	}
@@ -80,7 +80,7 @@ public class LibraryTests : IDisposable
 			}
 		});
 		try {
-			Func<Updater> make = () => new Updater("h4", "http://127.0.0.1:" + port + "/data.json", "{\"v\":0}", d => got = d["v"].AsInt, () => failed++);
+			Func<Updater> make = () => new Updater("test", "http://127.0.0.1:" + port + "/data.json", "{\"v\":0}", d => got = d["v"].AsInt, () => failed++);
 			var u = make();
 			Assert.Equal(0, got);
 			Engine.Run(1.2f);
@@ -105,7 +105,7 @@ public class LibraryTests : IDisposable
 			Engine.Run(1.2f);
 			Assert.Equal(2, got);
 			u.CheckRepeatedly(0);
-			PlayerPrefs.SetString("UpdaterBuildVersion_h4", "0.9");
+			PlayerPrefs.SetString("UpdaterBuildVersion_test", "0.9");
 			u = make();
 			Assert.Equal(0, got);
 			Engine.Run(1.2f);
@@ -115,7 +115,7 @@ public class LibraryTests : IDisposable
 			Engine.Run(1.2f);
 			Assert.Equal(0, got);
 			// A repeat check due while the last result waits to be processed keeps its post data and runs clean.
-			var post = new Updater("h4post", "http://127.0.0.1:" + port + "/data.json", "{}", null, null, true, Encoding.UTF8.GetBytes("q=1"));
+			var post = new Updater("testpost", "http://127.0.0.1:" + port + "/data.json", "{}", null, null, true, Encoding.UTF8.GetBytes("q=1"));
 			post.CheckRepeatedly(1 / 60f);
 			Engine.Run(1.2f);
 			post.CheckRepeatedly(0);
@@ -123,7 +123,7 @@ public class LibraryTests : IDisposable
 			Assert.Empty(Engine.errors);
 			string file = Path.Combine(Fresh(), "data.json");
 			File.WriteAllText(file, "{\"v\":3}");
-			new Updater("h4file", new Uri(file).AbsoluteUri, "{\"v\":0}", d => fromFile = d["v"].AsInt);
+			new Updater("testfile", new Uri(file).AbsoluteUri, "{\"v\":0}", d => fromFile = d["v"].AsInt);
 			Engine.Run(1.2f);
 			Assert.Equal(3, fromFile);
 		} finally {
@@ -216,14 +216,14 @@ public class LibraryTests : IDisposable
 		Delays.Invoke(() => heard.Add("frames"), 3, true);
 		Delays.Invoke(() => heard.Add("time"), 0.5f);
 		Delays.Invoke(() => heard.Add("kept"), 0.5f, false, false);
-		Delays.SendEvent("h4_delayed", 0.2f);
-		Hear("h4_delayed");
+		Delays.SendEvent("test_delayed", 0.2f);
+		Hear("test_delayed");
 		Engine.Run(2 / 60f);
 		Assert.Empty(heard);
 		Engine.Frame();
 		Assert.Equal(new[] { "frames" }, heard);
 		Engine.Run(0.2f);
-		Assert.Equal(new[] { "frames", "h4_delayed" }, heard);
+		Assert.Equal(new[] { "frames", "test_delayed" }, heard);
 		Delays.PauseAll();
 		Engine.Run(1);
 		Assert.Equal(2, heard.Count);
@@ -232,7 +232,7 @@ public class LibraryTests : IDisposable
 		Engine.Run(0.2f);
 		Assert.Equal(2, heard.Count);
 		Engine.Run(0.2f);
-		Assert.Equal(new[] { "frames", "h4_delayed", "kept" }, heard);
+		Assert.Equal(new[] { "frames", "test_delayed", "kept" }, heard);
 	}
 
 	static void LoadBlankScene() {
@@ -249,44 +249,44 @@ public class LibraryTests : IDisposable
 	public void EventsSingleUseAndSceneBoundListeners() {
 		Fresh();
 		Action plain = () => heard.Add("plain"), bound = () => heard.Add("bound"), once = () => heard.Add("once");
-		Events.Listen("h4_event", plain);
-		Events.Listen("h4_event", plain);
-		Events.Listen("h4_event", bound, true);
-		Events.Listen("h4_event", once, false, true);
-		Events.Listen("h4_event", (object data) => heard.Add("data " + data));
-		Events.Send("h4_event", 5);
-		Events.Send("h4_event", 6);
+		Events.Listen("test_event", plain);
+		Events.Listen("test_event", plain);
+		Events.Listen("test_event", bound, true);
+		Events.Listen("test_event", once, false, true);
+		Events.Listen("test_event", (object data) => heard.Add("data " + data));
+		Events.Send("test_event", 5);
+		Events.Send("test_event", 6);
 		Assert.Equal(new[] { "plain", "bound", "once", "data 5", "plain", "bound", "data 6" }, heard);
 		heard.Clear();
 		LoadBlankScene();
-		Events.Forget("h4_event", plain);
-		Events.Send("h4_event", 7);
+		Events.Forget("test_event", plain);
+		Events.Send("test_event", 7);
 		Assert.Equal(new[] { "data 7" }, heard);
 	}
 
 	[Fact]
 	public void SoundGroupsCutModes() {
 		Fresh();
-		foreach (string name in new[] { "h4all1", "h4all2", "h4ign1", "h4ign2", "h4cut1", "h4cut2" }) Sounds.Register(name + ".wav", 1, false, true);
-		Sounds.AutoRegisterGroup("h4all");
-		Sounds.AutoRegisterGroup("h4ign", Sounds.GroupSelfCutMode.ignoreIfPlaying);
-		Sounds.AutoRegisterGroup("h4cut", Sounds.GroupSelfCutMode.cutIfPlaying);
-		Sounds.Play("h4all1");
-		Sounds.Play("h4all2");
-		Sounds.Play("h4all");
-		Assert.True(Sounds.IsPlaying("h4all1") && Sounds.IsPlaying("h4all2"));
-		Sounds.Play("h4cut1");
-		Sounds.Play("h4cut2");
-		Sounds.Play("h4cut");
-		Assert.NotEqual(Sounds.IsPlaying("h4cut1"), Sounds.IsPlaying("h4cut2"));
-		Sounds.SoundInfo playing = Sounds.Play("h4ign2");
-		for (int i = 0; i < 20; i++) Assert.Same(playing, Sounds.Play("h4ign"));
-		Assert.False(Sounds.IsPlaying("h4ign1"));
-		Sounds.Stop("h4ign");
-		Assert.False(Sounds.IsPlaying("h4ign"));
-		playing = Sounds.Play("h4ign");
+		foreach (string name in new[] { "testall1", "testall2", "testign1", "testign2", "testcut1", "testcut2" }) Sounds.Register(name + ".wav", 1, false, true);
+		Sounds.AutoRegisterGroup("testall");
+		Sounds.AutoRegisterGroup("testign", Sounds.GroupSelfCutMode.ignoreIfPlaying);
+		Sounds.AutoRegisterGroup("testcut", Sounds.GroupSelfCutMode.cutIfPlaying);
+		Sounds.Play("testall1");
+		Sounds.Play("testall2");
+		Sounds.Play("testall");
+		Assert.True(Sounds.IsPlaying("testall1") && Sounds.IsPlaying("testall2"));
+		Sounds.Play("testcut1");
+		Sounds.Play("testcut2");
+		Sounds.Play("testcut");
+		Assert.NotEqual(Sounds.IsPlaying("testcut1"), Sounds.IsPlaying("testcut2"));
+		Sounds.SoundInfo playing = Sounds.Play("testign2");
+		for (int i = 0; i < 20; i++) Assert.Same(playing, Sounds.Play("testign"));
+		Assert.False(Sounds.IsPlaying("testign1"));
+		Sounds.Stop("testign");
+		Assert.False(Sounds.IsPlaying("testign"));
+		playing = Sounds.Play("testign");
 		Assert.True(playing.isPlaying);
-		foreach (string name in new[] { "h4all", "h4ign", "h4cut" }) Sounds.Stop(name);
+		foreach (string name in new[] { "testall", "testign", "testcut" }) Sounds.Stop(name);
 	}
 
 	[Fact]
